@@ -4,6 +4,7 @@ using DG.Tweening;
 using GooglePlayGames;
 using PlayFab;
 using PlayFab.ClientModels;
+using Json = PlayFab.Json;
 using Velralix.Common;
 using StringBuilder = System.Text.StringBuilder;
 #if UNITY_ANDROID
@@ -314,7 +315,7 @@ public class PlayFabController : Singleton<PlayFabController> {
 
     void UpdateSkinsStatesFromServer(List<ItemInstance> items) {
         // set all items state unpurchased. this state will be default
-        Singleton<SkinManager>.Instance.SetupAllSkinAsUnpurchased(saveState: true);
+        Singleton<SkinManager>.Instance.SetupAllSkinAsUnpurchased(instantSave: true);
 
         bool isAdDisabled = false;
         foreach(ItemInstance item in items) {

@@ -46,7 +46,7 @@ public class UIMultiplayerGameOverView : MonoBehaviour
 
             PlayFabController.Instance.SendGameMatchCompletedEvent(GameManager.Instance.TurnCountInLastMatch, ownerWin, (errorCode, error, result) =>
             {
-                if (errorCode == PlayFabController.ErrorCode.Ok)
+                if (errorCode == PlayFabController.ErrorCode.None)
                 {
                     try
                     {

@@ -49,7 +49,7 @@ public class UIOptionsView : MonoBehaviour
     {
         // Ignored while any authentication is in progress, which prevents overlapping login
         // requests.
-        if (PlayFabController.Instance.AuthState == PlayFabController.PlayFabAuthState.None)
+        if (PlayFabController.Instance.AuthState == PlayFabController.AuthenticationState.Nothing)
         {
             UIController.Instance.ShowWaitingScreen();
 
@@ -61,7 +61,7 @@ public class UIOptionsView : MonoBehaviour
 
                 PlayFabController.Instance.LogoutGoogleAccount((errorCode, error) =>
                 {   
-                    if (errorCode == PlayFabController.ErrorCode.Ok)
+                    if (errorCode == PlayFabController.ErrorCode.None)
                     {
                         // If Authenticate returns false, nothing else will clear the waiting
                         // screen or re-enable the button, so it is done here; on true,
@@ -95,7 +95,7 @@ public class UIOptionsView : MonoBehaviour
                     m_loginGoogleButton.Interacteble = true;
                     UIController.Instance.HideWaitingScreen();
 
-                    if (errorCode != PlayFabController.ErrorCode.Ok)
+                    if (errorCode != PlayFabController.ErrorCode.None)
                     { 
                          if (error != null)
                          {

@@ -142,7 +142,7 @@ public class UIPlayerInfoView : MonoBehaviour
                         m_playerNameField.text = PlayerData.Instance.PlayerName;
 
                         UIPopupManager.Instance.ShowPopup(PopupType.UpdateServerDataFailure,
-                            onCloseButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
+                            OnPupupButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
                     }
                 });
             }

@@ -263,7 +263,7 @@ public class UIPopup : MonoBehaviour
         DoozyElement.Show(instantAction);
     }
 
-    public void Hide(bool instantAction)
+    public void Hide(bool instantAction = false)
     {
         DoozyElement.Hide(instantAction);
         // Remembered so the manager can hide the shared background with the same instant/animated

@@ -97,7 +97,7 @@ public class UIScrollSkinHandler : UIScrollItemHandler
                             m_scrollCarousel.SelectItem(selectedItemBeforePurchase);
 
                             UIPopupManager.Instance.ShowPopup(PopupType.PurchaseFailedByNotConnect, 
-                                    onCloseButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
+                                    OnPupupButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
                         }
                     });
                 }
@@ -106,7 +106,7 @@ public class UIScrollSkinHandler : UIScrollItemHandler
                     PlayFabController.Instance.Authenticate();
 
                     UIPopupManager.Instance.ShowPopup(PopupType.PurchaseFailedByNotConnect, 
-                        onCloseButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
+                        OnPupupButtonClick: UIPopupManager.Instance.HandleButtonClickHidePopup);
                 }
             }
             else

@@ -279,7 +279,7 @@ namespace Velralix.Common
         /// <summary>
         /// Sets the Y coordinate of the transform.
         /// </summary>
-        public static void SetY(Transform tr, float y, Space relativeTo)
+        public static void SetY(this Transform tr, float y, Space relativeTo)
         {
             Vector3 position = relativeTo == Space.Self ? tr.localPosition : tr.position;
             position.y = y;

@@ -1,0 +1,7 @@
+// Working replacement for DoozyUI: marks the master canvas that UIManager finds.
+using UnityEngine;
+
+namespace DoozyUI {
+    public class UICanvas : MonoBehaviour {
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the Photon client library (plain): the Hashtable used for player properties; a
+// missing key reads as null.
+using System.Collections.Generic;
+
+namespace ExitGames.Client.Photon {
+    public class Hashtable : Dictionary<object, object> {
+        public new object this[object key] {
+            get {
+                object value;
+                return TryGetValue(key, out value) ? value : null;
+            }
+            set { base[key] = value; }
+        }
+    }
+}

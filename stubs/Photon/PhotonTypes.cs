@@ -1,0 +1,112 @@
+// Stand-in for the game's server, Photon (plain): the small types the scripts pass around.
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+using UnityEngine;
+
+public enum ReceiverGroup : byte {
+    Others = 0,
+    All = 1
+}
+
+public enum EventCaching : byte {
+    DoNotCache = 0
+}
+
+public enum DisconnectCause {
+    MaxCcuReached = 32757
+}
+
+public enum ViewSynchronization {
+    Off,
+    ReliableDeltaCompressed,
+    Unreliable,
+    UnreliableOnChange
+}
+
+public delegate void EventCallback(byte eventCode, object content, int senderId);
+
+public class RoomOptions {
+    public byte MaxPlayers;
+}
+
+public class TypedLobby {
+}
+
+public class RaiseEventOptions {
+    public ReceiverGroup Receivers;
+    public EventCaching CachingOption;
+    public int[] TargetActors;
+}
+
+public class Room {
+    public string Name { get; internal set; }
+    public int PlayerCount { get { return PhotonNetwork.playerList.Length; } }
+    public bool IsVisible { get; set; } = true;
+}
+
+public class PhotonPlayer {
+    public int ID { get; internal set; } = -1;
+    public string NickName { get; set; }
+    public bool IsMasterClient { get { return PhotonNetwork.isMasterClient && this == PhotonNetwork.player; } }
+    public Hashtable CustomProperties { get; } = new Hashtable();
+
+    /// <summary>Keys set to null are removed, as the server does.</summary>
+    public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false) {
+        foreach (KeyValuePair<object, object> pair in propertiesToSet) {
+            if (pair.Value == null) {
+                CustomProperties.Remove(pair.Key);
+            } else {
+                CustomProperties[pair.Key] = pair.Value;
+            }
+        }
+        return true;
+    }
+}
+
+public struct PhotonMessageInfo {
+}
+
+public interface IPunObservable {
+    void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
+}
+
+public class PhotonStream {
+    private readonly bool m_isWriting;
+    private readonly List<object> m_data;
+    private int m_readIndex;
+
+    public PhotonStream(bool write, object[] incomingData) {
+        m_isWriting = write;
+        m_data = incomingData != null ? new List<object>(incomingData) : new List<object>();
+    }
+
+    public bool isWriting { get { return m_isWriting; } }
+    public bool isReading { get { return !m_isWriting; } }
+
+    public void SendNext(object obj) {
+        m_data.Add(obj);
+    }
+
+    public object ReceiveNext() {
+        return m_data[m_readIndex++];
+    }
+
+    public object[] ToArray() {
+        return m_data.ToArray();
+    }
+}
+
+/// <summary>
+/// A networked view. Ownership transfer works locally: the owner changes at once and
+/// OnOwnershipTransfered(object[] { view, newOwner, oldOwner }) reaches the scripts on a later frame.
+/// </summary>
+public class PhotonView : MonoBehaviour {
+    public ViewSynchronization synchronization;
+    public int ownerId;
+
+    public void TransferOwnership(int newOwnerId) {
+        PhotonPlayer oldOwner = PhotonNetwork.FindPlayer(ownerId);
+        ownerId = newOwnerId;
+        PhotonNetwork.PostCallback("OnOwnershipTransfered", new object[] { this, PhotonNetwork.FindPlayer(newOwnerId), oldOwner });
+    }
+}

@@ -1,0 +1,151 @@
+// Stand-in for the Unity engine (plain): Vector3, a 3D vector (left-handed, y up) with Unity's members.
+using System;
+using System.Globalization;
+
+namespace UnityEngine {
+    public struct Vector3 : IEquatable<Vector3> {
+        public const float kEpsilon = 1e-05f;
+        public const float kEpsilonNormalSqrt = 1e-15f;
+
+        public float x;
+        public float y;
+        public float z;
+
+        public Vector3(float x, float y, float z) {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+
+        public Vector3(float x, float y) {
+            this.x = x;
+            this.y = y;
+            this.z = 0f;
+        }
+
+        public float this[int index] {
+            get {
+                switch (index) {
+                    case 0: return x;
+                    case 1: return y;
+                    case 2: return z;
+                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                }
+            }
+            set {
+                switch (index) {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                }
+            }
+        }
+
+        public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+        public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+        public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+        public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+        public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+
+        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+        public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+        public Vector3 normalized { get { return Normalize(this); } }
+
+        public static Vector3 Normalize(Vector3 value) {
+            float mag = value.magnitude;
+            if (mag > kEpsilon) {
+                return value / mag;
+            }
+            return zero;
+        }
+
+        public static Vector3 Scale(Vector3 a, Vector3 b) {
+            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+        }
+
+        public static float Dot(Vector3 lhs, Vector3 rhs) {
+            return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+        }
+
+        public static Vector3 Cross(Vector3 lhs, Vector3 rhs) {
+            return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y,
+                lhs.z * rhs.x - lhs.x * rhs.z,
+                lhs.x * rhs.y - lhs.y * rhs.x);
+        }
+
+        public static float Distance(Vector3 a, Vector3 b) {
+            return (a - b).magnitude;
+        }
+
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) {
+            t = Mathf.Clamp01(t);
+            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        }
+
+        public static float Angle(Vector3 from, Vector3 to) {
+            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+            if (denominator < kEpsilonNormalSqrt) {
+                return 0f;
+            }
+            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+        }
+
+        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) {
+            float unsignedAngle = Angle(from, to);
+            float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
+            return unsignedAngle * sign;
+        }
+
+        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) {
+            float sqrMag = Dot(planeNormal, planeNormal);
+            if (sqrMag < Mathf.Epsilon) {
+                return vector;
+            }
+            return vector - planeNormal * Dot(vector, planeNormal) / sqrMag;
+        }
+
+        public static Vector3 Min(Vector3 lhs, Vector3 rhs) {
+            return new Vector3(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y), Math.Min(lhs.z, rhs.z));
+        }
+
+        public static Vector3 Max(Vector3 lhs, Vector3 rhs) {
+            return new Vector3(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z));
+        }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+        public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+        public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+
+        public static bool operator ==(Vector3 lhs, Vector3 rhs) {
+            float dx = lhs.x - rhs.x;
+            float dy = lhs.y - rhs.y;
+            float dz = lhs.z - rhs.z;
+            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+        }
+
+        public static bool operator !=(Vector3 lhs, Vector3 rhs) {
+            return !(lhs == rhs);
+        }
+
+        public bool Equals(Vector3 other) {
+            return x == other.x && y == other.y && z == other.z;
+        }
+
+        public override bool Equals(object other) {
+            return other is Vector3 && Equals((Vector3)other);
+        }
+
+        public override int GetHashCode() {
+            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+        }
+
+        public override string ToString() {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+        }
+    }
+}
