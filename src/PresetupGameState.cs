@@ -36,7 +36,7 @@ public class PresetupGameState : IState
     private Text PlayButtonText {
         get {
             if (m_playButtonText == null) {
-                m_playButtonText = m_playButton.GetComponentInChildren<Text>();
+                m_playButtonText = m_playButton.GetComponentInChildren<Text>(true);
             }
 
             return m_playButtonText;

@@ -121,7 +121,7 @@ public class UIPlayerInfoView : MonoBehaviour
         {
             // An empty name or an unauthenticated session reverts the field to the stored name
             // instead of sending it.
-            if(m_playerNameField.text.Length > 0 && PlayFabController.Instance.AuthState == PlayFabController.AuthenticationState.Authenticated)
+            if(m_playerNameField.text.Length > 0 && PlayFabController.Instance.IsLoggedIn)
             {
                 PlayFabController.Instance.SendUpdateDisplayName(value, (errorCode, error) =>
                 {

@@ -4,7 +4,10 @@
 // back to the sender, events to Others reach nobody; `time` is the engine's unscaled clock.
 // Photon's callbacks (OnConnectedToMaster, OnJoinedRoom, ...) are called by name on every
 // MonoBehaviour on a later frame, as the real client does from its update loop.
+// Not Photon API, for tests: AddOtherPlayer / RemoveOtherPlayer stand for another device's player
+// entering or leaving the room (CloseConnection removes a player the same way).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using StubServices;
@@ -28,13 +31,14 @@ public static class PhotonNetwork {
     // Raised by every disconnect, so answers posted before it are dropped.
     private static int ms_session;
     private static readonly PhotonPlayer ms_player = new PhotonPlayer();
+    private static readonly List<PhotonPlayer> ms_others = new List<PhotonPlayer>();
 
     public static bool connected { get { return ms_state == State.Connected; } }
     public static bool inRoom { get { return ms_room != null; } }
     public static bool isMasterClient { get { return inRoom; } }
     public static Room room { get { return ms_room; } }
     public static PhotonPlayer player { get { return ms_player; } }
-    public static PhotonPlayer[] playerList { get { return inRoom ? new[] { ms_player } : new PhotonPlayer[0]; } }
+    public static PhotonPlayer[] playerList { get { return inRoom ? new[] { ms_player }.Concat(ms_others).ToArray() : new PhotonPlayer[0]; } }
     public static double time { get { return Time.realtimeSinceStartup; } }
 
     public static string playerName {
@@ -97,7 +101,29 @@ public static class PhotonNetwork {
 
     /// <summary>Only the master may close a connection; nobody else is ever here to close.</summary>
     public static bool CloseConnection(PhotonPlayer kickPlayer) {
-        return isMasterClient && kickPlayer != ms_player;
+        if (!isMasterClient || kickPlayer == ms_player) return false;
+
+        RemoveOtherPlayer(kickPlayer);
+        return true;
+    }
+
+    /// <summary>Not Photon API (tests): another device's player enters the room on a later frame.</summary>
+    public static PhotonPlayer AddOtherPlayer(int id, string nickName) {
+        PhotonPlayer other = new PhotonPlayer { ID = id, NickName = nickName };
+        Post(() => {
+            ms_others.Add(other);
+            Callback("OnPhotonPlayerConnected", other);
+        });
+        return other;
+    }
+
+    /// <summary>Not Photon API (tests): that player leaves the room on a later frame.</summary>
+    public static void RemoveOtherPlayer(PhotonPlayer other) {
+        Post(() => {
+            if (ms_others.Remove(other)) {
+                Callback("OnPhotonPlayerDisconnected", other);
+            }
+        });
     }
 
     /// <summary>
@@ -132,6 +158,7 @@ public static class PhotonNetwork {
 
     private static void LeaveRoomState() {
         ms_room = null;
+        ms_others.Clear();
         ms_player.ID = -1;
     }
 

@@ -7,6 +7,8 @@ namespace UnityEngine {
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private float m_NearClipPlane = 0.3f;
         [SerializeField] private float m_FarClipPlane = 1000f;
+        [SerializeField] private bool m_Orthographic;
+        [SerializeField] private float m_OrthographicSize = 5f;
 
         public float fieldOfView {
             get { return m_FieldOfView; }
@@ -21,6 +23,18 @@ namespace UnityEngine {
         public float farClipPlane {
             get { return m_FarClipPlane; }
             set { m_FarClipPlane = value; }
+        }
+
+        // An orthographic camera (half height in world units) converts screen points to world
+        // points only (ScreenToWorldPoint).
+        public bool orthographic {
+            get { return m_Orthographic; }
+            set { m_Orthographic = value; }
+        }
+
+        public float orthographicSize {
+            get { return m_OrthographicSize; }
+            set { m_OrthographicSize = value; }
         }
 
         public float aspect {
@@ -48,6 +62,11 @@ namespace UnityEngine {
 
         // position.z is the distance in front of the camera.
         public Vector3 ScreenToWorldPoint(Vector3 position) {
+            if (m_Orthographic) {
+                float half = m_OrthographicSize;
+                Vector3 local = new Vector3((position.x / Screen.width * 2f - 1f) * half * aspect, (position.y / Screen.height * 2f - 1f) * half, position.z);
+                return transform.position + transform.rotation * local;
+            }
             Vector3 dir = ViewDirection(position);
             return transform.position + transform.rotation * (dir * position.z);
         }
