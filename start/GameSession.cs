@@ -82,7 +82,8 @@ namespace GameStart {
         private static string Click(string name) {
             foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>()) {
                 if (button.name == name && button.interactable && button.gameObject.activeInHierarchy) {
-                    button.onClick.Invoke();
+                    Raise(button.onClick.Invoke);
+
                     PlayerLoop.RunFrame();
                     return string.Empty;
                 }
@@ -95,13 +96,25 @@ namespace GameStart {
             foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>()) {
                 if (field.name == name && field.gameObject.activeInHierarchy && !field.readOnly) {
                     field.text = text;
-                    field.onEndEdit.Invoke(text);
+                    Raise(() => field.onEndEdit.Invoke(text));
                     PlayerLoop.RunFrame();
                     return string.Empty;
                 }
             }
 
             return "no input field to type in: " + name + "\n";
+        }
+
+        /// <summary>
+        /// As the engine's event system does, a handler's exception is logged and the game goes on.
+        /// </summary>
+        private static void Raise(Action handlers) {
+            try {
+                handlers();
+            }
+            catch (Exception e) {
+                Debug.LogError(e.ToString());
+            }
         }
 
         /// <summary>

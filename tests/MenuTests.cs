@@ -262,6 +262,7 @@ namespace Tests {
             timer.Update(2.9f);
             timer.Reset();
             timer.Update(2.9f);
+            Assert.Equal(1, elapsed);
             timer.Update(1.2f);
             Assert.Equal(2, elapsed);
         }

@@ -145,7 +145,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void BuyingASkinPaysUnlocksAndSelectsItTooFewGemsRefuseAndALockRefunds() {
+        public void BoughtSkinIsPaidSelectedAndPlayedTooFewGemsRefuseALockRefunds() {
             GameRun run = new GameRun();
             run.Do("wait 2", "click PVC", "wait 1");
             UISkinItemButton marble = Find<UISkinItemButton>("block_marble");
@@ -159,6 +159,8 @@ namespace Tests {
             run.Do("click block_marble", "wait 2");
             Assert.Equal("block_marble", SkinManager.Instance.BrickItemId);
             Assert.Equal("Marble", SkinManager.Instance.BrickTypeName);
+            run.Do("click Play", "wait 4");
+            Assert.Equal("Marble", SkinManager.Instance.LoadedBrickTypeName);
 
             Assert.False(garden.BuySkin());
             Assert.True(garden.IsLocked);

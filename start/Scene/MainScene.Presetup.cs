@@ -11,15 +11,16 @@ namespace GameStart {
     internal static partial class MainScene {
         public static UIPlayerScrollViewController PlayersPVC;
         public static UIPlayerScrollViewController PlayersPNP;
-        public static UIElement PresetupScreen;
-        public static UIPopup GemStore;
+
+        private static UIElement ms_presetupScreen;
+        private static UIPopup ms_gemStore;
 
         // Carousel layout: item width and height, margin between items, indent at both ends
         // (UIScrollCarousel needs the indent larger than the margin and below 50).
-        private const float ITEM_WIDTH = 240f;
-        private const float ITEM_HEIGHT = 240f;
-        private const float ITEM_MARGIN = 20f;
-        private const float ITEM_INDENT = 40f;
+        private const float CAROUSEL_ITEM_WIDTH = 240f;
+        private const float CAROUSEL_ITEM_HEIGHT = 240f;
+        private const float CAROUSEL_ITEM_MARGIN = 20f;
+        private const float CAROUSEL_INDENT = 40f;
 
         private static readonly Color ms_lockedColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 
@@ -27,8 +28,8 @@ namespace GameStart {
             // Built visible: SkinManager and UIPopupManager find the skin buttons and the store
             // popup among active objects when they wake, and the carousels set themselves up in
             // Start. Both are hidden at the end of the first frame, as a hidden element starts.
-            PresetupScreen = Make.Element("PresetupGame", Canvas, visible: true);
-            Transform screen = Rect(PresetupScreen.gameObject, 1080f, 1920f, 540f, 960f);
+            ms_presetupScreen = Make.Element("PresetupGame", Canvas, visible: true);
+            Transform screen = Sized(ms_presetupScreen.gameObject, 1080f, 1920f, 540f, 960f);
 
             Make.Button("Back", screen, "BACK");
             Make.Button("Play", screen, "PLAY");
@@ -41,28 +42,22 @@ namespace GameStart {
             BuildSkins(screen);
             BuildGemStore();
 
-            PlayerLoop.AfterUpdate += HideAtStart;
+            PlayerLoop.AfterUpdate += HidePresetupAtStart;
         }
 
         static partial void BuildPresetupStates() {
             PresetupGameState state = Make.State<PresetupGameState>("PresetupGame", "PresetupGame");
-            Transform screen = PresetupScreen.transform;
+            Transform screen = ms_presetupScreen.transform;
             state.m_onlineView = screen.Find("OnlineView").gameObject;
             state.m_pvcView = screen.Find("PVCView").gameObject;
             state.m_pnpView = screen.Find("PNPView").gameObject;
             state.m_playButton = screen.Find("Play").GetComponent<UIButton>();
         }
 
-        private static void HideAtStart() {
-            PlayerLoop.AfterUpdate -= HideAtStart;
-
-            if (PresetupScreen != null) {
-                PresetupScreen.Hide(true);
-            }
-
-            if (GemStore != null) {
-                GemStore.GetComponent<UIElement>().Hide(true);
-            }
+        private static void HidePresetupAtStart() {
+            PlayerLoop.AfterUpdate -= HidePresetupAtStart;
+            ms_presetupScreen.Hide(true);
+            ms_gemStore.GetComponent<UIElement>().Hide(true);
         }
 
         private static void BuildGemCounter(Transform screen) {
@@ -82,10 +77,7 @@ namespace GameStart {
         private static void BuildOnlineView(Transform screen) {
             GameObject online = Make.Object("OnlineView", screen);
             BuildProfile(online.transform);
-
-            if (ProfileSubScreen != null) {
-                BuildProfile(ProfileSubScreen);
-            }
+            BuildProfile(ProfileSubScreen);
         }
 
         /// <summary>
@@ -110,10 +102,9 @@ namespace GameStart {
         /// <summary>
         /// A view with one player carousel; pass and play adds the add and remove buttons.
         /// </summary>
-        private static UIPlayerScrollViewController BuildPlayerList(string name, Transform screen, UIScrollType type,
-                                                                   int poolSize, bool withButtons) {
+        private static UIPlayerScrollViewController BuildPlayerList(string name, Transform screen, UIScrollType type, int poolSize, bool withButtons) {
             GameObject view = Make.Object(name, screen);
-            UIScrollCarousel carousel = Carousel("Players", view.transform, 400f, PlayerItemPrefab(), poolSize, false);
+            UIScrollCarousel carousel = PresetupCarousel("Players", view.transform, 400f, PlayerItemPrefab(), poolSize, false);
             UIScrollPlayerItemHandler handler = carousel.gameObject.AddComponent<UIScrollPlayerItemHandler>();
             handler.m_postfixSaveKey = type.ToString().ToLower();
 
@@ -135,7 +126,7 @@ namespace GameStart {
         /// </summary>
         private static GameObject PlayerItemPrefab() {
             GameObject item = PlayerLoop.CreatePrefab("PlayerItem");
-            Rect(item, ITEM_WIDTH, ITEM_HEIGHT, 0f, 0f);
+            Sized(item, CAROUSEL_ITEM_WIDTH, CAROUSEL_ITEM_HEIGHT, 0f, 0f);
             item.AddComponent<UIPlayerItem>();
 
             UIButton button = Make.Button("PlayerButton", item.transform);
@@ -148,12 +139,12 @@ namespace GameStart {
             GameObject skins = Make.Object("Skins", screen);
             UISkinCheckerController checker = skins.AddComponent<UISkinCheckerController>();
 
-            checker.m_blockCarousel = Carousel("BrickSkins", skins.transform, -150f, null, 0, true);
+            checker.m_blockCarousel = PresetupCarousel("BrickSkins", skins.transform, -150f, null, 0, true);
             checker.m_blockCarousel.gameObject.AddComponent<UIScrollSkinHandler>();
             SkinItem(checker.m_blockCarousel, SkinManager.SkinType.Brick, "Wooden", "block_wooden", 0, true);
             SkinItem(checker.m_blockCarousel, SkinManager.SkinType.Brick, "Marble", "block_marble", 100, false);
 
-            checker.m_locationCarousel = Carousel("LocationSkins", skins.transform, -450f, null, 0, true);
+            checker.m_locationCarousel = PresetupCarousel("LocationSkins", skins.transform, -450f, null, 0, true);
             checker.m_locationCarousel.gameObject.AddComponent<UIScrollSkinHandler>();
             SkinItem(checker.m_locationCarousel, SkinManager.SkinType.Location, "Pavilion", "loc_pavilion", 0, true);
             SkinItem(checker.m_locationCarousel, SkinManager.SkinType.Location, "Garden", "loc_garden", 150, false);
@@ -167,7 +158,7 @@ namespace GameStart {
                                      int cost, bool isDefault) {
             Transform content = carousel.GetComponent<ScrollRect>().content;
             GameObject item = Make.Object("SkinItem", content);
-            Rect(item, ITEM_WIDTH, ITEM_HEIGHT, 0f, 0f);
+            Sized(item, CAROUSEL_ITEM_WIDTH, CAROUSEL_ITEM_HEIGHT, 0f, 0f);
 
             UIButton button = Make.Button(itemId, item.transform);
             Make.Text("Visual", button.transform, skinName);
@@ -193,17 +184,17 @@ namespace GameStart {
         /// both indents wide with its left edge as origin, centred on the carousel, and the content
         /// inside the viewport from its left edge.
         /// </summary>
-        private static UIScrollCarousel Carousel(string name, Transform parent, float y, GameObject itemPrefab, int poolSize,
-                                                 bool initializeItems) {
+        private static UIScrollCarousel PresetupCarousel(string name, Transform parent, float y, GameObject itemPrefab,
+                                                         int poolSize, bool initializeItems) {
             ScrollRect scroll = Make.Add<ScrollRect>(name, parent);
-            Rect(scroll.gameObject, ITEM_WIDTH, ITEM_HEIGHT, 0f, y);
+            Sized(scroll.gameObject, CAROUSEL_ITEM_WIDTH, CAROUSEL_ITEM_HEIGHT, 0f, y);
             scroll.horizontal = true;
             scroll.vertical = false;
 
-            float viewWidth = ITEM_WIDTH + 2f * ITEM_INDENT;
-            RectTransform viewport = Rect(Make.Object("Viewport", scroll.transform), viewWidth, ITEM_HEIGHT, -viewWidth * 0.5f, 0f);
+            float viewWidth = CAROUSEL_ITEM_WIDTH + 2f * CAROUSEL_INDENT;
+            RectTransform viewport = Sized(Make.Object("Viewport", scroll.transform), viewWidth, CAROUSEL_ITEM_HEIGHT, -viewWidth * 0.5f, 0f);
             viewport.pivot = new Vector2(0f, 0.5f);
-            RectTransform content = Rect(Make.Object("Content", viewport), viewWidth, ITEM_HEIGHT, 0f, 0f);
+            RectTransform content = Sized(Make.Object("Content", viewport), viewWidth, CAROUSEL_ITEM_HEIGHT, 0f, 0f);
             content.pivot = new Vector2(0f, 0.5f);
             scroll.viewport = viewport;
             scroll.content = content;
@@ -211,9 +202,9 @@ namespace GameStart {
             UIScrollCarousel carousel = scroll.gameObject.AddComponent<UIScrollCarousel>();
             carousel.m_initializeItemsOnAwake = initializeItems;
             carousel.m_maxItemCount = poolSize;
-            carousel.m_itemWidth = ITEM_WIDTH;
-            carousel.m_itemMargin = ITEM_MARGIN;
-            carousel.m_indent = ITEM_INDENT;
+            carousel.m_itemWidth = CAROUSEL_ITEM_WIDTH;
+            carousel.m_itemMargin = CAROUSEL_ITEM_MARGIN;
+            carousel.m_indent = CAROUSEL_INDENT;
             carousel.m_itemPrefab = itemPrefab;
             return carousel;
         }
@@ -223,13 +214,13 @@ namespace GameStart {
         /// checks for a ready video whenever the popup has opened.
         /// </summary>
         private static void BuildGemStore() {
-            UIElement element = Make.Element("GemStore", PopupParent != null ? PopupParent : Canvas, visible: true);
+            UIElement element = Make.Element("GemStore", PopupParent, visible: true);
             element.elementCategory = "Popup";
             element.gameObject.AddComponent<Canvas>();
-            GemStore = element.gameObject.AddComponent<UIPopup>();
-            GemStore.m_popupName = "GemStore";
-            GemStore.m_isAutoHandlingEscapePress = true;
-            GemStore.m_onlyOneInstance = true;
+            ms_gemStore = element.gameObject.AddComponent<UIPopup>();
+            ms_gemStore.m_popupName = "GemStore";
+            ms_gemStore.m_isAutoHandlingEscapePress = true;
+            ms_gemStore.m_onlyOneInstance = true;
 
             Make.Text("Title", element.transform, "GEM STORE");
             UIGemStoreController store = element.gameObject.AddComponent<UIGemStoreController>();
@@ -244,7 +235,7 @@ namespace GameStart {
             rewarded.gameObject.AddComponent<UIButtonView>().m_labels = new GameObject[] { rewarded.transform.Find("Text").gameObject };
             rewarded.GetComponent<Button>().onClick.AddListener(() => store.OnPurchaseButtonClick(store.m_rewardedButton));
 
-            UIPopup popup = GemStore;
+            UIPopup popup = ms_gemStore;
             Make.Button("CloseStore", element.transform, "CLOSE").GetComponent<Button>().onClick.AddListener(() => popup.Hide(false));
 
             element.OnInAnimationsFinish.AddListener(store.CheckAvailabilityRewardVideo);
@@ -260,7 +251,7 @@ namespace GameStart {
             return pack;
         }
 
-        private static RectTransform Rect(GameObject obj, float width, float height, float x, float y) {
+        private static RectTransform Sized(GameObject obj, float width, float height, float x, float y) {
             RectTransform rect = obj.transform as RectTransform ?? obj.AddComponent<RectTransform>();
             rect.sizeDelta = new Vector2(width, height);
             rect.localPosition = new Vector3(x, y, 0f);
