@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +16,7 @@ namespace Tests {
 
         [Fact]
         public void OnlinePlayWaitsAloneInANewRoomAndCancelGoesBack() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 run.Do("wait 2", "click Online", "click Play");
@@ -40,7 +39,7 @@ namespace Tests {
 
         [Fact]
         public void FailedConnectionShowsItsPopupAndGoesBack() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 run.Do("wait 2", "click Online");
@@ -66,7 +65,7 @@ namespace Tests {
 
         [Fact]
         public void UnfinishedMatchOffersToReturnYesFailsToRejoinNoRelabelsPlay() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 run.Do("wait 2");
@@ -95,7 +94,7 @@ namespace Tests {
 
         [Fact]
         public void OnlineMatchStartsWhenAnOpponentJoinsAndTheirConcessionIsAWin() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 PhotonPlayer rival = StartMatch(run);
@@ -114,7 +113,7 @@ namespace Tests {
 
         [Fact]
         public void TurnPassesByOwnershipAndTheMastersCompletedMoveSetsTheBrickPoses() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 PhotonPlayer rival = StartMatch(run);
@@ -141,7 +140,7 @@ namespace Tests {
 
         [Fact]
         public void TurnTimeOutEndsTheMatch() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 StartMatch(run);
@@ -155,7 +154,7 @@ namespace Tests {
 
         [Fact]
         public void FinishedMatchTurnsAJoiningPlayerAway() {
-            GameRun run = Start();
+            GameRun run = new GameRun();
 
             try {
                 PhotonPlayer rival = StartMatch(run);
@@ -192,15 +191,6 @@ namespace Tests {
             PhotonNetwork.OnEventCall((byte)NetworkEventType.PlayerReadyToPlay, "success", rival.ID);
             run.Do("wait 1");
             return rival;
-        }
-
-        /// <summary>
-        /// A start as a new process: the save system's static document is read again from the new
-        /// run's empty data folder.
-        /// </summary>
-        private static GameRun Start() {
-            typeof(SaveSystem).GetField("m_isLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            return new GameRun();
         }
 
         private static void Leave() {
