@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Velralix.AdMediation;
 using Velralix.Common;
@@ -14,11 +13,7 @@ namespace Tests {
     /// (job 19).
     /// </summary>
     public class MenuTests {
-        /// <summary>
-        /// A start as a new process: SaveSystem, whose loaded document is static, loads again.
-        /// </summary>
         private static GameRun Start(string dataDir = null, string firstCommand = "wait 2") {
-            typeof(SaveSystem).GetField("m_isLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GameRun run = new GameRun(dataDir);
             run.Do(firstCommand);
             return run;

@@ -90,10 +90,6 @@ public class PhotonStream {
     public object ReceiveNext() {
         return m_data[m_readIndex++];
     }
-
-    public object[] ToArray() {
-        return m_data.ToArray();
-    }
 }
 
 /// <summary>
