@@ -249,11 +249,6 @@ public class NetworkManager : Singleton<NetworkManager>
         FinishConnect(false, cause);
     }
 
-    public void OnConnectionFail(DisconnectCause cause)
-    {
-        FinishConnect(false, cause);
-    }
-
     /// <summary>
     /// An unrequested disconnect inside a room also counts as leaving it, so play notices it.
     /// </summary>
@@ -300,11 +295,6 @@ public class NetworkManager : Singleton<NetworkManager>
     }
 
     public void OnPhotonJoinRoomFailed(object[] codeAndMsg)
-    {
-        FinishJoinRoom(false, codeAndMsg);
-    }
-
-    public void OnPhotonCreateRoomFailed(object[] codeAndMsg)
     {
         FinishJoinRoom(false, codeAndMsg);
     }

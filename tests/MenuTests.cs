@@ -69,7 +69,7 @@ namespace Tests {
             Assert.DoesNotContain("[TwoButtons]", screen);
 
             screen = run.Do("key escape", "wait 1", "key escape", "wait 1", "screen");
-            Assert.Single(screen.Split('\n').Where(line => line.Contains("[TwoButtons]")));
+            Assert.Single(screen.Split('\n'), line => line.Contains("[TwoButtons]"));
             Assert.Contains("Do you want to quit the game?", screen);
 
             run.Do("click ButtonRight", "wait 1");

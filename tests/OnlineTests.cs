@@ -112,7 +112,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void TurnPassesByOwnershipAndTheMastersCompletedMoveSetsTheBrickPoses() {
+        public void TurnPassesByOwnershipAndTheMastersMovesAreFollowed() {
             GameRun run = new GameRun();
 
             try {
@@ -132,6 +132,15 @@ namespace Tests {
                 PhotonNetwork.OnEventCall((byte)NetworkEventType.MasterPlayerMoveCompleted, move, rival.ID);
                 Assert.Equal(positions[moved], tower.Bricks[moved].Transform.position);
                 Assert.True(Quaternion.Angle(rotations[moved], tower.Bricks[moved].Transform.rotation) < 0.01f);
+
+                // The rival's view stream: its selected brick, its drag line and the brick it moves.
+                Vector3 lifted = positions[moved] + Vector3.up * 0.2f;
+                object[] state = { moved, true, Vector3.zero, Vector3.one, new[] { moved }, new[] { lifted }, new[] { rotations[moved] } };
+                SelectAndDragBrickSynchronizer.Instance.OnPhotonSerializeView(new PhotonStream(false, state), new PhotonMessageInfo());
+                run.Do("wait 1");
+                Assert.Equal(moved, GameManager.Instance.SelectedBrick.Index);
+                Assert.True(GameManager.Instance.m_dragView.gameObject.activeSelf);
+                Assert.True(Vector3.Distance(lifted, tower.Bricks[moved].Transform.position) < 0.01f);
             }
             finally {
                 Leave();

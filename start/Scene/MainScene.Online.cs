@@ -17,6 +17,7 @@ namespace GameStart {
         static partial void BuildNetwork() {
             PhotonView rigView = CameraRig.gameObject.AddComponent<PhotonView>();
             rigView.synchronization = ViewSynchronization.Unreliable;
+            rigView.ObservedComponents.Add(CameraRig.GetComponent<CameraController>());
 
             GameObject network = Make.Object("NetworkManager", Managers);
             PhotonView view = network.AddComponent<PhotonView>();
@@ -24,7 +25,7 @@ namespace GameStart {
 
             NetworkManager manager = network.AddComponent<NetworkManager>();
             manager.m_photonViews = new PhotonView[] { rigView, view };
-            network.AddComponent<SelectAndDragBrickSynchronizer>();
+            view.ObservedComponents.Add(network.AddComponent<SelectAndDragBrickSynchronizer>());
         }
 
         static partial void BuildOnlineScreens() {

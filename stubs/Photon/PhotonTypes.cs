@@ -95,10 +95,30 @@ public class PhotonStream {
 /// <summary>
 /// A networked view. Ownership transfer works locally: the owner changes at once and
 /// OnOwnershipTransfered(object[] { view, newOwner, oldOwner }) reaches the scripts on a later frame.
+/// While in a room, the owner's view hands its observed components a writing stream
+/// sendRateOnSerialize times a second (a scene view, owner 0, belongs to the master); with one
+/// client a process nobody reads what they write.
 /// </summary>
 public class PhotonView : MonoBehaviour {
     public ViewSynchronization synchronization;
     public int ownerId;
+    public List<Component> ObservedComponents = new List<Component>();
+
+    private float m_nextSerializeTime;
+
+    private void Update() {
+        bool isMine = ownerId == 0 ? PhotonNetwork.isMasterClient : PhotonNetwork.inRoom && ownerId == PhotonNetwork.player.ID;
+
+        if (!isMine || synchronization == ViewSynchronization.Off || Time.unscaledTime < m_nextSerializeTime) {
+            return;
+        }
+
+        m_nextSerializeTime = Time.unscaledTime + 1f / PhotonNetwork.sendRateOnSerialize;
+
+        foreach (Component observed in ObservedComponents) {
+            ((IPunObservable)observed).OnPhotonSerializeView(new PhotonStream(true, null), new PhotonMessageInfo());
+        }
+    }
 
     public void TransferOwnership(int newOwnerId) {
         PhotonPlayer oldOwner = PhotonNetwork.FindPlayer(ownerId);
