@@ -18,9 +18,7 @@ public enum DisconnectCause {
 
 public enum ViewSynchronization {
     Off,
-    ReliableDeltaCompressed,
-    Unreliable,
-    UnreliableOnChange
+    Unreliable
 }
 
 public delegate void EventCallback(byte eventCode, object content, int senderId);

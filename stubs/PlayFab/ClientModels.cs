@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace PlayFab.ClientModels {
     public enum LoginIdentityProvider {
-        Google
     }
 
     public class LoginWithAndroidDeviceIDRequest {

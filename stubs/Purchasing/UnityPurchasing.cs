@@ -17,7 +17,6 @@ namespace UnityEngine.Purchasing {
     }
 
     public enum InitializationFailureReason {
-        PurchasingUnavailable
     }
 
     public enum PurchaseFailureReason {
@@ -64,7 +63,6 @@ namespace UnityEngine.Purchasing {
 
     public interface IStoreListener {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product i, PurchaseFailureReason p);
     }

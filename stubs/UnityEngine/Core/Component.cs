@@ -30,11 +30,6 @@ namespace UnityEngine {
             }
         }
 
-        public string tag {
-            get { return m_gameObject.tag; }
-            set { m_gameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) {
             return m_gameObject.CompareTag(tag);
         }
@@ -49,20 +44,12 @@ namespace UnityEngine {
         internal virtual void OnDestroyed() {
         }
 
-        public Component GetComponent(Type type) {
-            return m_gameObject.GetComponent(type);
-        }
-
         public T GetComponent<T>() {
             return m_gameObject.GetComponent<T>();
         }
 
         public T[] GetComponents<T>() {
             return m_gameObject.GetComponents<T>();
-        }
-
-        public T GetComponentInChildren<T>() {
-            return m_gameObject.GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive) {
@@ -75,18 +62,6 @@ namespace UnityEngine {
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) {
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) {
-            return m_gameObject.GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
-            return m_gameObject.GetComponentsInChildren(type, includeInactive);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) {
-            m_gameObject.SendMessage(methodName, value, options);
         }
     }
 
@@ -144,10 +119,6 @@ namespace UnityEngine {
             Coroutines.StopByName(this, methodName);
         }
 
-        public void StopCoroutine(IEnumerator routine) {
-            Coroutines.StopByRoutine(this, routine);
-        }
-
         public void StopCoroutine(Coroutine routine) {
             if (routine != null) {
                 routine.m_stopped = true;
@@ -161,22 +132,10 @@ namespace UnityEngine {
         public void Invoke(string methodName, float time) {
             Invokes.Add(this, methodName, time);
         }
-
-        public void CancelInvoke() {
-            Invokes.Cancel(this, null);
-        }
-
-        public void CancelInvoke(string methodName) {
-            Invokes.Cancel(this, methodName);
-        }
     }
 
-    public class YieldInstruction {
-    }
-
-    public sealed class Coroutine : YieldInstruction {
+    public sealed class Coroutine {
         internal MonoBehaviour m_owner;
-        internal IEnumerator m_root;
         internal string m_name;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_wait;
@@ -189,7 +148,7 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction {
+    public sealed class WaitForSeconds {
         internal float m_seconds;
 
         public WaitForSeconds(float seconds) {
@@ -197,10 +156,10 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction {
+    public sealed class WaitForFixedUpdate {
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction {
+    public sealed class WaitForEndOfFrame {
     }
 
     public abstract class CustomYieldInstruction : IEnumerator {

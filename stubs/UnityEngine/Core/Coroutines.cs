@@ -18,7 +18,6 @@ namespace UnityEngine {
             }
             Coroutine co = new Coroutine();
             co.m_owner = owner;
-            co.m_root = routine;
             co.m_name = name;
             co.m_stack.Push(routine);
             s_all.Add(co);
@@ -123,14 +122,6 @@ namespace UnityEngine {
         internal static void StopByName(MonoBehaviour owner, string name) {
             foreach (Coroutine co in s_all) {
                 if (co.m_owner == (object)owner && co.m_name == name) {
-                    co.m_stopped = true;
-                }
-            }
-        }
-
-        internal static void StopByRoutine(MonoBehaviour owner, IEnumerator routine) {
-            foreach (Coroutine co in s_all) {
-                if (co.m_owner == (object)owner && co.m_root == routine) {
                     co.m_stopped = true;
                 }
             }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (plain): GameObject, with active state, tag, layer, components,
-// the component lookups, Find by name or tag and SendMessage.
+// the component lookups, Find by tag and SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -161,18 +161,10 @@ namespace UnityEngine {
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>() {
-            return GetComponentInChildren<T>(false);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive) {
             List<T> list = new List<T>();
             Engine.CollectInChildren(this, includeInactive, list, true);
             return list.Count > 0 ? list[0] : default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>() {
-            return GetComponentsInChildren<T>(false);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) {
@@ -192,35 +184,6 @@ namespace UnityEngine {
         }
 
         // Find
-        public static GameObject Find(string name) {
-            if (name == null) {
-                return null;
-            }
-            string[] parts = name.TrimStart('/').Split('/');
-            foreach (GameObject go in Engine.LiveObjects()) {
-                if (!go.activeInHierarchy || go.name != parts[parts.Length - 1]) {
-                    continue;
-                }
-                // check the path upwards
-                Transform t = go.m_transform;
-                bool match = true;
-                for (int i = parts.Length - 2; i >= 0; i--) {
-                    t = t.m_parent;
-                    if (t == null || t.name != parts[i]) {
-                        match = false;
-                        break;
-                    }
-                }
-                if (match && name.StartsWith("/") && t.m_parent != null) {
-                    match = false;
-                }
-                if (match) {
-                    return go;
-                }
-            }
-            return null;
-        }
-
         public static GameObject FindGameObjectWithTag(string tag) {
             foreach (GameObject go in Engine.LiveObjects()) {
                 if (go.activeInHierarchy && go.m_tag == tag) {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
     public enum KeyCode {
-        None = 0,
         Escape = 27
     }
 

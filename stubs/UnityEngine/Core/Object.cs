@@ -79,14 +79,6 @@ namespace UnityEngine {
             return Cloner.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
         }
 
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            return Cloner.Clone(original, null, false, true, position, rotation);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) {
             return Cloner.Clone(original, parent, false, true, position, rotation);
         }
@@ -97,14 +89,6 @@ namespace UnityEngine {
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object {
             return (T)Instantiate((Object)original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-            return (T)Instantiate((Object)original, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public class AsyncOperation : YieldInstruction {
+    public class AsyncOperation {
         private bool m_isDone;
 
         public bool isDone {
@@ -48,17 +48,6 @@ namespace UnityEngine.SceneManagement {
             }
         }
 
-        public bool isLoaded {
-            get {
-                SceneManager.SceneData d = SceneManager.Data(m_handle);
-                return d != null && d.Loaded;
-            }
-        }
-
-        public bool IsValid() {
-            return SceneManager.Data(m_handle) != null;
-        }
-
         public GameObject[] GetRootGameObjects() {
             List<GameObject> roots = new List<GameObject>();
             if (m_handle == 0) {
@@ -70,14 +59,6 @@ namespace UnityEngine.SceneManagement {
                 }
             }
             return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b) {
-            return a.m_handle == b.m_handle;
-        }
-
-        public static bool operator !=(Scene a, Scene b) {
-            return a.m_handle != b.m_handle;
         }
 
         public override bool Equals(object other) {
@@ -145,10 +126,6 @@ namespace UnityEngine.SceneManagement {
 
         internal static int SceneForNewObject() {
             return s_building != 0 ? s_building : s_active;
-        }
-
-        public static Scene GetActiveScene() {
-            return new Scene(s_active);
         }
 
         public static bool SetActiveScene(Scene scene) {

@@ -42,10 +42,6 @@ namespace UnityEngine {
             return best == null ? null : s_assets[best];
         }
 
-        public static T Load<T>(string path) where T : Object {
-            return (T)Load(path, typeof(T));
-        }
-
         public static T[] LoadAll<T>(string path) where T : Object {
             List<T> list = new List<T>();
             string folder = path.Length == 0 || path.EndsWith("/") ? path : path + "/";
@@ -118,10 +114,6 @@ namespace UnityEngine {
             Write();
         }
 
-        public static int GetInt(string key) {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue) {
             int v;
             return D.ints.TryGetValue(key, out v) ? v : defaultValue;
@@ -133,10 +125,6 @@ namespace UnityEngine {
             Write();
         }
 
-        public static string GetString(string key) {
-            return GetString(key, "");
-        }
-
         public static string GetString(string key, string defaultValue) {
             string v;
             return D.strings.TryGetValue(key, out v) ? v : defaultValue;
@@ -144,16 +132,6 @@ namespace UnityEngine {
 
         public static bool HasKey(string key) {
             return D.ints.ContainsKey(key) || D.strings.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key) {
-            Remove(key);
-            Write();
-        }
-
-        public static void DeleteAll() {
-            s_data = new Data();
-            Write();
         }
     }
 
@@ -300,21 +278,6 @@ namespace UnityEngine {
                 }
             }
             return -1;
-        }
-
-        public static string LayerToName(int layer) {
-            return layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        }
-
-        public static int GetMask(params string[] layerNames) {
-            int mask = 0;
-            foreach (string n in layerNames) {
-                int l = NameToLayer(n);
-                if (l >= 0) {
-                    mask |= 1 << l;
-                }
-            }
-            return mask;
         }
     }
 

@@ -140,11 +140,6 @@ namespace UnityEngine {
             set { m_localScale = value; }
         }
 
-        public Vector3 localEulerAngles {
-            get { return m_localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         // World values
         public Vector3 position {
             get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
@@ -202,14 +197,6 @@ namespace UnityEngine {
             }
         }
 
-        public void LookAt(Transform target) {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp) {
-            LookAt(target.position, worldUp);
-        }
-
         public void LookAt(Vector3 worldPosition) {
             LookAt(worldPosition, Vector3.up);
         }
@@ -236,10 +223,6 @@ namespace UnityEngine {
 
         public Vector3 TransformDirection(Vector3 d) {
             return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d) {
-            return Quaternion.Inverse(rotation) * d;
         }
     }
 
@@ -278,9 +261,6 @@ namespace UnityEngine {
     }
 
     public class UnityException : Exception {
-        public UnityException() {
-        }
-
         public UnityException(string message) : base(message) {
         }
     }

@@ -16,21 +16,12 @@ namespace UnityEngine {
             this.a = a;
         }
 
-        public Color(float r, float g, float b) {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = 1f;
-        }
-
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 
         public static Color Lerp(Color a, Color b, float t) {
             t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-
-        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
 
         public static bool operator ==(Color lhs, Color rhs) {
             float dr = lhs.r - rhs.r, dg = lhs.g - rhs.g, db = lhs.b - rhs.b, da = lhs.a - rhs.a;

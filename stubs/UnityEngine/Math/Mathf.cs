@@ -10,7 +10,6 @@ namespace UnityEngine {
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
@@ -19,7 +18,6 @@ namespace UnityEngine {
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
 
         public static float Clamp(float value, float min, float max) {
             if (value < min) {

@@ -34,17 +34,6 @@ namespace UnityEngine {
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-        public float sqrMagnitude { get { return x * x + y * y; } }
-
-        public Vector2 normalized {
-            get {
-                float mag = magnitude;
-                if (mag > kEpsilon) {
-                    return this / mag;
-                }
-                return zero;
-            }
-        }
 
         public static float Distance(Vector2 a, Vector2 b) {
             return (a - b).magnitude;
@@ -61,9 +50,6 @@ namespace UnityEngine {
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
         public static bool operator ==(Vector2 lhs, Vector2 rhs) {
             float dx = lhs.x - rhs.x;

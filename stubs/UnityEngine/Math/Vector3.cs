@@ -17,12 +17,6 @@ namespace UnityEngine {
             this.z = z;
         }
 
-        public Vector3(float x, float y) {
-            this.x = x;
-            this.y = y;
-            this.z = 0f;
-        }
-
         public float this[int index] {
             get {
                 switch (index) {

@@ -29,10 +29,6 @@ namespace UnityEngine {
             }
         }
 
-        public Rigidbody attachedRigidbody {
-            get { return Physics.LiveRigidbody(gameObject, null); }
-        }
-
         // Empty for a disabled collider or an inactive object, as the engine has it.
         public Bounds bounds {
             get {
@@ -84,14 +80,6 @@ namespace UnityEngine {
     public class BoxCollider : Collider {
         [SerializeField] internal Vector3 m_center = Vector3.zero;
         [SerializeField] internal Vector3 m_size = new Vector3(1f, 1f, 1f);
-
-        public Vector3 center {
-            get { return m_center; }
-            set {
-                m_center = value;
-                Physics.ShapeChanged(this);
-            }
-        }
 
         public Vector3 size {
             get { return m_size; }

@@ -10,24 +10,6 @@ namespace UnityEngine {
             get { return m_collider; }
         }
 
-        public Rigidbody rigidbody {
-            get { return m_collider == null ? null : m_collider.attachedRigidbody; }
-        }
-
-        public GameObject gameObject {
-            get {
-                Rigidbody rb = rigidbody;
-                return rb != null ? rb.gameObject : (m_collider == null ? null : m_collider.gameObject);
-            }
-        }
-
-        public Transform transform {
-            get {
-                GameObject go = gameObject;
-                return go == null ? null : go.transform;
-            }
-        }
-
         public Vector3 impulse {
             get { return m_impulse; }
         }
@@ -51,23 +33,8 @@ namespace UnityEngine {
             get { return m_normal; }
         }
 
-        public float distance {
-            get { return m_distance; }
-        }
-
         public Collider collider {
             get { return m_collider; }
-        }
-
-        public Rigidbody rigidbody {
-            get { return m_collider == null ? null : m_collider.attachedRigidbody; }
-        }
-
-        public Transform transform {
-            get {
-                Rigidbody rb = rigidbody;
-                return rb != null ? rb.transform : (m_collider == null ? null : m_collider.transform);
-            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (plain): Physics (gravity, Simulate, Raycast, RaycastAll, SphereCast,
+// Stand-in for the Unity engine (plain): Physics (Simulate with gravity, Raycast, RaycastAll, SphereCast,
 // SphereCastAll, CheckBox with layer masks), handed on to one Jitter2 World. Simulate takes the
 // Transform moves that scripts made, steps the world, applies drag, writes the bodies' poses back
 // and raises OnCollisionEnter/OnCollisionExit.
@@ -42,22 +42,12 @@ namespace UnityEngine {
         }
 
         private static World s_world;
-        private static Vector3 s_gravity = new Vector3(0f, -9.81f, 0f);
+        private static readonly Vector3 s_gravity = new Vector3(0f, -9.81f, 0f);
         private static readonly List<PhysicsBody> s_bodies = new List<PhysicsBody>();
         private static readonly List<Collider> s_colliders = new List<Collider>();
         private static readonly Dictionary<ulong, Collider> s_shapes = new Dictionary<ulong, Collider>();
         private static Dictionary<long, Pair> s_pairs = new Dictionary<long, Pair>();
         private static Dictionary<long, Pair> s_nextPairs = new Dictionary<long, Pair>();
-
-        public static Vector3 gravity {
-            get { return s_gravity; }
-            set {
-                s_gravity = value;
-                if (s_world != null) {
-                    s_world.Gravity = ToJ(value);
-                }
-            }
-        }
 
         private static World TheWorld {
             get {

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (plain): Camera, a perspective projection from its transform, vertical
-// fieldOfView and the screen size; GeometryUtility's frustum planes and box test.
+// field of view and the screen size; GeometryUtility's frustum planes and box test.
 using System;
 
 namespace UnityEngine {
@@ -9,11 +9,6 @@ namespace UnityEngine {
         [SerializeField] private float m_FarClipPlane = 1000f;
         [SerializeField] private bool m_Orthographic;
         [SerializeField] private float m_OrthographicSize = 5f;
-
-        public float fieldOfView {
-            get { return m_FieldOfView; }
-            set { m_FieldOfView = value; }
-        }
 
         public float nearClipPlane {
             get { return m_NearClipPlane; }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (plain): Renderer, MeshRenderer and LineRenderer (materials, line
+// Stand-in for the Unity engine (plain): Renderer and LineRenderer (materials, line
 // points and bounds kept; nothing is drawn), Material, Shader, Skybox and RenderSettings.
 using System;
 
@@ -28,14 +28,6 @@ namespace UnityEngine {
     public class Renderer : Component {
         [SerializeField] private Material m_SharedMaterial;
         private bool m_Instanced;
-
-        public Material sharedMaterial {
-            get { return m_SharedMaterial; }
-            set {
-                m_SharedMaterial = value;
-                m_Instanced = false;
-            }
-        }
 
         // Reading gives this renderer its own copy of the shared material, once.
         public Material material {
@@ -67,9 +59,6 @@ namespace UnityEngine {
             }
             return b;
         }
-    }
-
-    public class MeshRenderer : Renderer {
     }
 
     public sealed class LineRenderer : Renderer {

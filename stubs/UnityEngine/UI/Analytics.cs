@@ -3,14 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Analytics {
     public enum AnalyticsResult {
-        Ok,
-        NotInitialized,
-        AnalyticsDisabled,
-        TooManyItems,
-        SizeLimitReached,
-        TooManyRequests,
-        InvalidData,
-        UnsupportedPlatform
+        Ok
     }
 
     public static class Analytics {

@@ -66,10 +66,6 @@ namespace UnityEngine {
             m_endTime = Time.unscaledTime + Math.Max(0f, delay) + m_clip.length;
         }
 
-        public void Stop() {
-            m_playing = false;
-        }
-
         internal override void OnActiveChanged(bool activeInHierarchy) {
             if (!activeInHierarchy) {
                 m_playing = false;

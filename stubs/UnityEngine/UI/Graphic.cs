@@ -1,9 +1,7 @@
-// Stand-in for the Unity engine (plain): UnityEngine.UI graphics (Graphic, MaskableGraphic, Text, Image)
+// Stand-in for the Unity engine (plain): UnityEngine.UI graphics (Graphic, Text, Image)
 // that keep the colour, text and font size the scripts set.
-using UnityEngine.EventSystems;
-
 namespace UnityEngine.UI {
-    public abstract class Graphic : UIBehaviour {
+    public abstract class Graphic : MonoBehaviour {
         [SerializeField] private Color m_Color = Color.white;
 
         public virtual Color color {
@@ -23,10 +21,7 @@ namespace UnityEngine.UI {
         }
     }
 
-    public abstract class MaskableGraphic : Graphic {
-    }
-
-    public class Text : MaskableGraphic {
+    public class Text : Graphic {
         [SerializeField] private string m_Text = "";
         [SerializeField] private int m_FontSize = 14;
 
@@ -46,6 +41,6 @@ namespace UnityEngine.UI {
         }
     }
 
-    public class Image : MaskableGraphic {
+    public class Image : Graphic {
     }
 }

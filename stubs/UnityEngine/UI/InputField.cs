@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (plain): InputField. Typing is done by the caller: ActivateInputField,
-// set text, DeactivateInputField (which raises onEndEdit with the text, as ending an edit does).
+// Stand-in for the Unity engine (plain): InputField. Typing is done by the caller: it sets text and
+// raises onEndEdit with the text, as ending an edit does.
 using System;
 using UnityEngine.Events;
 
@@ -13,7 +13,6 @@ namespace UnityEngine.UI {
         [SerializeField] private bool m_ReadOnly;
         // Not serialized: a copy made by Instantiate starts with no listeners.
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        private bool m_Focused;
 
         public string text {
             get { return m_Text; }
@@ -25,28 +24,12 @@ namespace UnityEngine.UI {
             set { m_ReadOnly = value; }
         }
 
-        public bool isFocused {
-            get { return m_Focused; }
-        }
-
         public SubmitEvent onEndEdit {
             get { return m_OnEndEdit; }
             set { m_OnEndEdit = value; }
         }
 
         public void ActivateInputField() {
-            if (!IsActive() || !IsInteractable()) {
-                return;
-            }
-            m_Focused = true;
-        }
-
-        public void DeactivateInputField() {
-            if (!m_Focused) {
-                return;
-            }
-            m_Focused = false;
-            m_OnEndEdit.Invoke(m_Text);
         }
     }
 }

@@ -1,8 +1,7 @@
-// Stand-in for the Unity engine (plain): Selectable, ColorBlock and Button; a click (OnPointerClick)
-// raises onClick when the button is active and interactable.
+// Stand-in for the Unity engine (plain): Selectable, ColorBlock and Button (a click is the start
+// invoking onClick).
 using System;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
     [Serializable]
@@ -22,7 +21,7 @@ namespace UnityEngine.UI {
         }
     }
 
-    public class Selectable : UIBehaviour {
+    public class Selectable : MonoBehaviour {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 
@@ -35,13 +34,9 @@ namespace UnityEngine.UI {
             get { return m_Colors; }
             set { m_Colors = value; }
         }
-
-        public virtual bool IsInteractable() {
-            return m_Interactable;
-        }
     }
 
-    public class Button : Selectable, IPointerClickHandler {
+    public class Button : Selectable {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent {
         }
@@ -52,13 +47,6 @@ namespace UnityEngine.UI {
         public ButtonClickedEvent onClick {
             get { return m_OnClick; }
             set { m_OnClick = value; }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (!IsActive() || !IsInteractable()) {
-                return;
-            }
-            m_OnClick.Invoke();
         }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro {
-    public abstract class TMP_Text : MaskableGraphic {
+    public abstract class TMP_Text : Graphic {
         [SerializeField] private string m_text = "";
         [SerializeField] private float m_fontSize = 36f;
 
