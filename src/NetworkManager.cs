@@ -36,6 +36,7 @@ public class NetworkManager : Singleton<NetworkManager>
     private bool m_isMasterPlayer;
     private bool m_isDisconnecting;
     private bool m_isInRoom;
+    private DisconnectCause m_connectionFailCause;
 
     private ViewSynchronization[] m_stoppedSynchronizations;
 
@@ -250,6 +251,14 @@ public class NetworkManager : Singleton<NetworkManager>
     }
 
     /// <summary>
+    /// A connection that fails once established; Photon follows it with OnDisconnectedFromPhoton.
+    /// </summary>
+    public void OnConnectionFail(DisconnectCause cause)
+    {
+        m_connectionFailCause = cause;
+    }
+
+    /// <summary>
     /// An unrequested disconnect inside a room also counts as leaving it, so play notices it.
     /// </summary>
     public void OnDisconnectedFromPhoton()
@@ -260,7 +269,8 @@ public class NetworkManager : Singleton<NetworkManager>
         m_isDisconnecting = false;
         m_isInRoom = false;
 
-        FinishConnect(false, default(DisconnectCause));
+        FinishConnect(false, m_connectionFailCause);
+        m_connectionFailCause = default(DisconnectCause);
         FinishJoinRoom(false, null);
 
         Action callback = m_disconnectCallback;
@@ -299,9 +309,18 @@ public class NetworkManager : Singleton<NetworkManager>
         FinishJoinRoom(false, codeAndMsg);
     }
 
+    /// <summary>
+    /// A new room's views start scene-owned, so its master client controls them, as in the first match.
+    /// </summary>
     public void OnJoinedRoom()
     {
         m_isInRoom = true;
+
+        foreach (PhotonView view in m_photonViews)
+        {
+            view.ownerId = 0;
+        }
+
         RestartPhotonViews();
         FinishJoinRoom(true, null);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using DoozyUI;
 using UnityEngine;
@@ -80,8 +81,8 @@ namespace GameStart {
         }
 
         private static string Click(string name) {
-            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>()) {
-                if (button.name == name && button.interactable && button.gameObject.activeInHierarchy) {
+            foreach (Button button in Candidates<Button>(name, out string baseName)) {
+                if (button.name == baseName && button.interactable && button.gameObject.activeInHierarchy) {
                     Raise(button.onClick.Invoke);
 
                     PlayerLoop.RunFrame();
@@ -93,8 +94,8 @@ namespace GameStart {
         }
 
         private static string Type(string name, string text) {
-            foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>()) {
-                if (field.name == name && field.gameObject.activeInHierarchy && !field.readOnly) {
+            foreach (InputField field in Candidates<InputField>(name, out string baseName)) {
+                if (field.name == baseName && field.gameObject.activeInHierarchy && !field.readOnly) {
                     field.text = text;
                     Raise(() => field.onEndEdit.Invoke(text));
                     PlayerLoop.RunFrame();
@@ -103,6 +104,23 @@ namespace GameStart {
             }
 
             return "no input field to type in: " + name + "\n";
+        }
+
+        /// <summary>
+        /// NAME#N is only the Nth active object of that name in the order `screen` prints them, from
+        /// 1; a bare NAME is the first of them that can be used.
+        /// </summary>
+        private static T[] Candidates<T>(string name, out string baseName) where T : Component {
+            int hash = name.IndexOf('#');
+            baseName = hash < 0 ? name : name.Substring(0, hash);
+
+            if (hash < 0) {
+                return UnityEngine.Object.FindObjectsOfType<T>();
+            }
+
+            string wanted = baseName;
+            T nth = UIManager.GetMasterCanvas(false).GetComponentsInChildren<T>().Where(c => c.name == wanted).ElementAtOrDefault((int)Number(name.Substring(hash + 1)) - 1);
+            return nth != null ? new[] { nth } : new T[0];
         }
 
         /// <summary>

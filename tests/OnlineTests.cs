@@ -181,13 +181,74 @@ namespace Tests {
             }
         }
 
+        [Fact]
+        public void NextMatchStartsWithTheMasterControllingTheViewsAndNoTurnChange() {
+            GameRun run = new GameRun();
+
+            try {
+                PhotonPlayer rival = StartMatch(run);
+                NetworkManager.Instance.TransferControl(PlayerManager.Instance.GetNextPlayer());
+                run.Do("wait 0.1");
+                PhotonNetwork.OnEventCall((byte)NetworkEventType.PlayerConceded, null, rival.ID);
+                PhotonNetwork.RemoveOtherPlayer(rival);
+                run.Do("wait 3", "click ButtonOk", "click Quit", "wait 3");
+
+                int turnChanges = 0;
+                NetworkManager.OnNetworkOwnershipTransferFinished += (a, b) => turnChanges++;
+                WriteProbe[] probes = NetworkManager.Instance.m_photonViews.Select(WriteProbe.Watch).ToArray();
+                StartMatch(run, "click Online", "click Play");
+                Assert.True(NetworkManager.Instance.IsMasterPlayer);
+                Assert.All(probes, probe => Assert.True(probe.Writes > 0));
+                Assert.Equal(0, turnChanges);
+            }
+            finally {
+                Leave();
+            }
+        }
+
+        [Fact]
+        public void ConcurrentUserLimitEndsOnlinePlayInItsPopup() {
+            GameRun run = new GameRun();
+
+            try {
+                run.Do("wait 2", "click Online");
+                Object.FindObjectsOfType<Button>().First(b => b.name == "Play").onClick.Invoke();
+                NetworkManager.Instance.OnConnectionFail(DisconnectCause.MaxCcuReached);
+                NetworkManager.Instance.OnDisconnectedFromPhoton();
+                run.Do("wait 1");
+                Assert.Equal((int)PopupType.FailedConnectionCCULimitReached, Object.FindObjectsOfType<UIPopup>().Single().PopupID);
+                Assert.DoesNotContain("Could not connect to the server.", run.Screen());
+            }
+            finally {
+                Leave();
+            }
+        }
+
+        /// <summary>
+        /// Counts the writing streams a view hands the components it observes.
+        /// </summary>
+        private class WriteProbe : MonoBehaviour, IPunObservable {
+            public int Writes;
+
+            public static WriteProbe Watch(PhotonView view) {
+                WriteProbe probe = view.gameObject.AddComponent<WriteProbe>();
+                view.ObservedComponents.Add(probe);
+                return probe;
+            }
+
+            public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info) {
+                Writes += stream.isWriting ? 1 : 0;
+            }
+        }
+
         /// <summary>
         /// Online Play waits in a new room; an opponent with the same setup joins, this device (the
         /// master) loads the location and builds the tower, and the opponent's device answers that
         /// it is ready.
         /// </summary>
-        private static PhotonPlayer StartMatch(GameRun run) {
-            run.Do("wait 2", "click Online", "click Play", "wait 1");
+        private static PhotonPlayer StartMatch(GameRun run, params string[] toOnlinePlay) {
+            run.Do(toOnlinePlay.Length > 0 ? toOnlinePlay : new[] { "wait 2", "click Online", "click Play" });
+            run.Do("wait 1");
 
             PhotonPlayer rival = PhotonNetwork.AddOtherPlayer(2, "Rival");
             Hashtable properties = new Hashtable();

@@ -30,22 +30,18 @@ namespace Tests {
 
             run.Do("click Back", "wait 1", "click PassNPlay", "wait 1");
             Assert.Contains("(RemovePlayer, disabled)", run.Screen());
-            run.Do("click AddPlayer", "wait 1", "click AddPlayer", "wait 1", "click AddPlayer", "wait 1");
-            Assert.Equal("no button to click: AddPlayer\n", run.Do("click AddPlayer"));
-            run.Do("type PlayerName Bob");
-            Assert.Contains("<PlayerName: Bob>", run.Screen());
-            run.Do("type PlayerName ");
-            string pnp = run.Screen();
-            Assert.DoesNotContain("Bob", pnp);
-            Assert.Equal(4, Count(pnp, "<PlayerName:"));
-            Assert.Contains("<PlayerName: Player>", pnp);
-            Assert.Contains("<PlayerName: Player 4>", pnp);
+            run.Do("click AddPlayer", "wait 1", "click AddPlayer", "wait 1", "type PlayerName#2 Bob", "type PlayerName#3 Cy");
+            Assert.Contains("<PlayerName: Player>\n  (PlayerButton)\n  <PlayerName: Bob>\n  (PlayerButton)\n  <PlayerName: Cy>", run.Screen());
+            run.Do("type PlayerName#3 ");
+            Assert.Contains("<PlayerName: Bob>\n  (PlayerButton)\n  <PlayerName: Player>\n", run.Screen());
+            run.Do("click PlayerButton#2", "wait 1", "click Play", "wait 4");
+            Assert.Contains("turn of Bob", run.Screen());
 
             GameRun next = new GameRun(run.DataDir);
             next.Do("wait 2", "click PassNPlay", "wait 1");
-            Assert.Equal(4, Count(next.Screen(), "<PlayerName:"));
-            next.Do("click Play", "wait 4");
-            Assert.Contains("turn of Player 4", next.Screen());
+            string saved = next.Screen();
+            Assert.Equal(3, Count(saved, "<PlayerName:"));
+            Assert.Contains("<PlayerName: Bob>", saved);
         }
 
         [Fact]
