@@ -197,8 +197,9 @@ namespace Tests {
             Assert.Equal(8, AdMediationSystem.Requests.Count(r => r == "Show Interstitial"));
         }
 
-        // The manager's pool hands out copies, takes back a disabled one, grows when empty,
-        // forgets a destroyed one and takes all back at once.
+        // The manager's pool hands out copies, takes back a disabled one, grows when empty (once,
+        // through a random pick too), has none of a missing name, forgets a destroyed one and takes
+        // all back at once; without prefabs an empty pool gives none.
         [Fact]
         public void Library_PoolManagerPoolAndPooledObject() {
             Start();
@@ -228,9 +229,10 @@ namespace Tests {
 
             pool.Pop();
             pool.Pop();
-            PooledObject grown = pool.Pop();
+            PooledObject grown = pool.PopRandom();
             Assert.Same(poolObject.transform, grown.transform.parent);
             Assert.Equal(3, pool.m_activeObjects.Count);
+            Assert.Null(pool.Pop("Missing"));
 
             UnityEngine.Object.Destroy(grown.gameObject);
             PlayerLoop.RunFrame();
@@ -239,6 +241,11 @@ namespace Tests {
             manager.PushAllObjects();
             Assert.Empty(pool.m_activeObjects);
             Assert.Equal(2, pool.ObjectInPoolCount);
+
+            pool.Pop();
+            pool.Pop();
+            pool.m_prefabs = new GameObject[0];
+            Assert.Null(pool.PopRandom());
         }
 
         // Elapses at the period, starts over, then draws the next period from the random range.
@@ -274,7 +281,7 @@ namespace Tests {
             Assert.Same(frame, Utils.GetChildByName(root, "DoorFrame"));
             Assert.Null(Utils.GetChildByName(root, "DoorFrame", false));
             Assert.Same(frame, Utils.GetChildByName(root, "Fra", true, false));
-            Assert.Throws<NullReferenceException>(() => Utils.GetChildByName(root.transform, "Window"));
+            Assert.Null(Utils.GetChildByName(root.transform, "Window"));
 
             Utils.SetLayer(root, 5);
             Assert.Equal(0, root.layer);

@@ -53,9 +53,9 @@ namespace Velralix.Common
         /// </summary>
         public static Transform GetChildByName(Transform root, string name, bool isRecursively = true, bool isFullCompliance = true)
         {
-            // Throws when nothing is found, since found is then null and found.transform is read.
+            // Null when nothing is found, as with the GameObject overload.
             GameObject found = GetChildByName(root.gameObject, name, isRecursively, isFullCompliance);
-            return found.transform;
+            return found != null ? found.transform : null;
         }
 
         /// <summary>
@@ -669,8 +669,10 @@ namespace Velralix.Common
 				m_unusedOjects.Remove(pooledObject);
 				m_activeObjects.Add(pooledObject);
 			}
-			// Throws when no object has the name, since pooledObject is then null.
-			pooledObject.gameObject.SetActive(true);
+			// Null when no object has the name.
+			if (pooledObject != null) {
+				pooledObject.gameObject.SetActive(true);
+			}
 			return pooledObject;
         }
 
@@ -721,17 +723,15 @@ namespace Velralix.Common
         {
             PooledObject pooledObject = null;
             // An index at or past the free count falls back to Pop(), which may create a new
-            // object.
+            // object, has already moved it to the active list, and may give null.
             if (m_unusedOjects.Count <= index)
             {
-                pooledObject = Pop();
+                return Pop();
             }
             else
             {
                 pooledObject = m_unusedOjects[index];
             }
-            // Pop() has already moved the object to the active list; removing and adding it again
-            // is harmless because it is no longer in the free list.
             pooledObject.gameObject.SetActive(true);
             m_unusedOjects.Remove(pooledObject);
             m_activeObjects.Add(pooledObject);
