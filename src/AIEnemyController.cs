@@ -495,9 +495,12 @@ public class AIEnemyController : Singleton<AIEnemyController> {
             }
 
             var lbricks = m_actionLayer.ContainedBricks;
-            // Only two-brick layers are handled. The brick further from the centre of the layer
-            // above is the one passed as the stabilized brick, and the push is carried out by the
-            // other.
+            // A three-brick layer is handled by its outer pair, as when looking for pullable
+            // bricks. The brick further from the centre of the layer above is the one passed as the
+            // stabilized brick, and the push is carried out by the other.
+            if (lbricks.Length == 3) {
+                lbricks = new JengaBrick[] { lbricks[0], lbricks[2] };
+            }
             if (lbricks.Length == 2) {
                 var aboveLayer = GameManager.Instance.Tower.GetAboveLayer(lbricks[0]);
                 var pos = aboveLayer.AveragePosition;
@@ -674,6 +677,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
             // degrees either way, is first rotated by dragging its front end.
             if (!IsStabilizedDirectionToPush(angle)) {
                 actionState = ActionState.RotationToStabilize;
+                m_stabilizedRotateTime = 0;
                 m_isStabilizedRotationRight = angle < 85 && angle > -90;
             }
         }
@@ -848,8 +852,8 @@ public class AIEnemyController : Singleton<AIEnemyController> {
 
     /// <summary>
     /// The isRight argument is worked out again from the current angle every frame. The rotation
-    /// ends when the brick faces across the push line or after three seconds in total; the timer is
-    /// never reset here.
+    /// ends when the brick faces across the push line or after three seconds; the timer starts over
+    /// for the next rotation.
     /// </summary>
     bool UpdateRotationStabilizedBrick(JengaBrick brick, bool isRight, Vector3 center) {
         bool isOk = false;
@@ -862,7 +866,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                 // The front end of the brick is dragged 1.4 units sideways so the brick turns
                 // around its centre.
                 var target = brick.GetForwardPosition(0.95f);
-                if ((angle >= 0 && angle <= 90) || (angle <= -90 && angle <= -180)) {
+                if ((angle >= 0 && angle <= 90) || (angle <= -90 && angle >= -180)) {
                     isRight = false;
                 } else {
                     isRight = true;

@@ -377,7 +377,7 @@ public class CameraController : Singleton<CameraController>, IPunObservable
         {
             var distAwayFromMax = distance - maxDistance;
 
-            var normalizedPush = (m_pivotCenterPos - targetFocusPos).normalized;
+            var normalizedPush = (focusedCenterPosXZ - targetFocusPos).normalized;
             targetFocusPos += distAwayFromMax * normalizedPush;
         }
 

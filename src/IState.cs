@@ -273,18 +273,20 @@ public class IState : MonoBehaviour {
     }
 
     /// <summary>
-    /// Walks the chain of screens left visible with None. It hides each one unless the next state
-    /// uses the same element, then drops the link.
+    /// Walks the chain of screens left visible with None. It drops the link, then hides each one
+    /// unless the next state uses the same element, so two states under each other end the walk.
     /// </summary>
     private void HideUnderUIElements(IState nextState, bool instantAction) {
         if (m_activeUnderState != null) {
-            if (m_activeUnderState.m_uiElementName != nextState.m_uiElementName) {
-                UIManager.HideUiElement(m_activeUnderState.m_uiElementName,
+            IState underState = m_activeUnderState;
+            m_activeUnderState = null;
+
+            if (underState.m_uiElementName != nextState.m_uiElementName) {
+                UIManager.HideUiElement(underState.m_uiElementName,
                                         "Jenga", instantAction);
             }
 
-            m_activeUnderState.HideUnderUIElements(nextState, instantAction);
-            m_activeUnderState = null;
+            underState.HideUnderUIElements(nextState, instantAction);
         }
     }
 

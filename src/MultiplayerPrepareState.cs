@@ -285,7 +285,10 @@ public class MultiplayerPrepareState : IState
         UIPopup popup = UIPopupManager.Instance.ShowPopup(popupType, OnPupupButtonClick, OnPopupHidden, 52, string.Empty);
 
         // Read back in OnPopupHidden to decide whether closing the popup also cancels matchmaking.
-        popup.CustomProporties["isCancelWhenHide"] = isCancelWhenHide;
+        if (popup != null)
+        {
+            popup.CustomProporties["isCancelWhenHide"] = isCancelWhenHide;
+        }
     }
 
     private void ShowPopupByInterruptCause(InterruptCause interruptCause)

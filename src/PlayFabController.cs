@@ -402,6 +402,10 @@ public class PlayFabController : Singleton<PlayFabController> {
                     callbackCompleted(false, error);
                 }
             });
+        } else {
+            if (callbackCompleted != null) {
+                callbackCompleted(false, null);
+            }
         }
     }
 
@@ -481,7 +485,7 @@ public class PlayFabController : Singleton<PlayFabController> {
                                                                     SetAuthenticationState(AuthenticationState.GetUserDataFailure, error);
                                                                 });
                                                             }, error => {
-                                                                SetAuthenticationState(AuthenticationState.GetUserDataFailure, error);
+                                                                SetAuthenticationState(AuthenticationState.GetUserInventoryFailure, error);
                                                             });
 
                                                         }, error => {
@@ -514,12 +518,13 @@ public class PlayFabController : Singleton<PlayFabController> {
                     break;                    
                 case AuthenticationState.Linked:
                 case AuthenticationState.Unlinked:
+                case AuthenticationState.UnlinkServiceFailure:
                     SetAuthenticationState(AuthenticationState.Nothing);
                     break;
                     
         }
 
-        OnAutenticationStateChanged(m_authState);
+        OnAutenticationStateChanged(state);
     }
 
     PlayFab.ClientModels.LinkedPlatformAccountModel GetLinkedPlatformModel(LoginIdentityProvider platform) {
@@ -628,15 +633,15 @@ public class PlayFabController : Singleton<PlayFabController> {
 
                         PlayFabClientAPI.LinkGoogleAccount(request, OnGoogleLinkSuccess, OnGoogleLinkFailure);
                     });
+                    return;
                 }
 
             }
-        } else {
-            Singleton<GPGController>.Instance.SingOut();
-            SetLoginPlatform(AuthenticationServiceType.PlayFabDeviceId);
-            SetAuthenticationState(AuthenticationState.AuthenticationFailure, error);
-            NotifyCallbackLoginWithServiceComplited(false, ErrorCode.PlayFabError, error);
         }
+        Singleton<GPGController>.Instance.SingOut();
+        SetLoginPlatform(AuthenticationServiceType.PlayFabDeviceId);
+        SetAuthenticationState(AuthenticationState.AuthenticationFailure, error);
+        NotifyCallbackLoginWithServiceComplited(false, ErrorCode.PlayFabError, error);
     }
 
     void OnGoogleLinkSuccess(LinkGoogleAccountResult result) {

@@ -165,6 +165,7 @@ public class PlayState : IState
     {
         base.Disable(nextState);
 		StopAllCoroutines ();
+        m_waitingResponseOpponent = null;
         m_opponentConnectionState = OpponentConnectionState.Normal;
 
 		if(Singleton<GameManager>.Instance.IsReturnToGame)
@@ -504,6 +505,7 @@ public class PlayState : IState
 
             if (m_opponentConnectionState == OpponentConnectionState.Disconnected)
             {
+                m_waitingResponseOpponent = null;
                 NextPlayerWhenOpponentDisconnected();
                 yield break;
             }

@@ -108,6 +108,7 @@ public class SaveSystem : Velralix.Common.Singleton<SaveSystem>
 
 		string dataStr = JsonData.ToString();
 		SaveDataString(dataStr);
+		PlayerPrefs.Save();
 	}
 
 	#region SaveData Functions

@@ -35,13 +35,16 @@ public class StateMachine : Singleton<StateMachine> {
 
         UICanvas canvas = UIManager.GetMasterCanvas();
         // Inactive buttons are included so that buttons on hidden screens are wired once at
-        // startup. Each Button also needs a UIButton, otherwise AddListener is called on null.
+        // startup. A plain Button without a UIButton is left to its own listeners.
         Button[] buttons = canvas.GetComponentsInChildren<Button>(true);
 
         foreach (Button btn in buttons)
         {
             UIButton doozyButton = btn.GetComponent<UIButton>();
-            doozyButton.OnClick.AddListener(() => { OnButtonClick(doozyButton); });
+            if (doozyButton != null)
+            {
+                doozyButton.OnClick.AddListener(() => { OnButtonClick(doozyButton); });
+            }
         }
     }
 

@@ -135,7 +135,7 @@ public class UIGemStoreController : MonoBehaviour
                 uint reward;
 
                 // Only bundles that grant the "GM" currency get a reward label.
-                if (button != null && item.Bundle.BundledVirtualCurrencies.TryGetValue("GM", out reward))
+                if (button != null && item.Bundle.BundledVirtualCurrencies != null && item.Bundle.BundledVirtualCurrencies.TryGetValue("GM", out reward))
                 {
                     button.RewardAmountText = "+" + reward.ToString();
                 }

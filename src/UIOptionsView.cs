@@ -18,6 +18,12 @@ public class UIOptionsView : MonoBehaviour
         PlayFabController.OnAutenticationCompleted += OnAutenticationCompleted;
     }
 
+    private void OnDestroy()
+    {
+        PlayFabController.OnAutenticationStarted -= OnAutenticationStarted;
+        PlayFabController.OnAutenticationCompleted -= OnAutenticationCompleted;
+    }
+
     private void Start()
     {
         // Toggles show "on" as the negation of the stored muted flags.

@@ -49,6 +49,13 @@ public class UIPlayerInfoView : MonoBehaviour
         m_playerNameField.onEndEdit.AddListener(OnPlayerNameFieldEndEdit);
     }
 
+    private void OnDestroy()
+    {
+        PlayFabController.OnAutenticationCompleted -= OnAutenticationCompleted;
+        PlayerData.OnInitialized -= OnPlayerDataInitialized;
+        StateMachine.OnChangedState -= OnChangedState;
+    }
+
     private void OnEnable()
     {
         if (StateMachine.Instance.CurrState != null)

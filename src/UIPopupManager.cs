@@ -114,8 +114,12 @@ public class UIPopupManager : Singleton<UIPopupManager>
         }
 
         // This call returns null when a single-instance popup with this name is already shown, and
-        // the dereference on the next line then throws.
+        // then nothing more is shown.
         UIPopup popup = ShowPopup(popupName, OnPupupButtonClick);
+        if (popup == null)
+        {
+            return null;
+        }
         popup.PopupID = (int)popupType;
 
         popup.m_isAutoHandlingEscapePress = true;

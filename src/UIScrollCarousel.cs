@@ -330,7 +330,7 @@ public class UIScrollCarousel : MonoBehaviour,
 		{
 			contentPosX = 0;
 		}
-		nearestIndex = Convert.ToInt32(contentPosX / (m_itemWidth + m_itemMargin * 0.5f));
+		nearestIndex = Convert.ToInt32(contentPosX / (m_itemWidth + m_itemMargin));
 		nearestIndex = Mathf.Clamp(nearestIndex, 0, m_items.Length - 1);
 
 		m_targetItem = m_items[nearestIndex];
@@ -490,9 +490,9 @@ public class UIScrollCarousel : MonoBehaviour,
 				totalItems--;
 			}
 
-			// Recalculate content
-			RectTransform item = m_items[totalItems];
-            StartCoroutine(RecalculateContent(true, item));
+			// Recalculate content; with no item left nothing is selected
+			RectTransform item = totalItems >= 0 ? m_items[totalItems] : null;
+            StartCoroutine(RecalculateContent(item != null, item));
 		}
 	}
 

@@ -16,6 +16,11 @@ public class UISkinCheckerController : MonoBehaviour
 		PlayFabController.OnInventoryReceived += OnInventoryReceived;
 	}
 
+	void OnDestroy()
+	{
+		PlayFabController.OnInventoryReceived -= OnInventoryReceived;
+	}
+
 	private void OnInventoryReceived()
 	{
 		UISkinItemButton currBlockItem = m_blockCarousel.SelectedItem.GetComponentInChildren<UISkinItemButton>(true);

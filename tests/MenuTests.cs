@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -41,12 +42,16 @@ namespace Tests {
 
         [Fact]
         public void Job1_StartSignsInAndOpensMainMenu() {
+            List<PlayFabController.AuthenticationState> states = new List<PlayFabController.AuthenticationState>();
+            PlayFabController.OnAutenticationStateChanged += states.Add;
             GameRun run = Start(null, "wait 0.1");
             Assert.Contains("[Authentication]", run.Screen());
 
             string screen = run.Do("wait 2", "screen");
+            PlayFabController.OnAutenticationStateChanged -= states.Add;
             Assert.Equal("MainMenu", StateName());
             Assert.True(PlayFabController.Instance.IsLoggedIn);
+            Assert.Contains(PlayFabController.AuthenticationState.Authenticated, states);
             Assert.DoesNotContain("[Authentication]", screen);
             Assert.Contains("(Online)", screen);
             Assert.Contains("(PVC)", screen);
@@ -103,6 +108,11 @@ namespace Tests {
             Assert.Contains("Could not sign in with Google.", run.Screen());
             run.Do("click ButtonOk", "wait 1");
             Assert.DoesNotContain("[OneButton]", run.Screen());
+
+            // A failed unlink leaves sign-in open to the next try.
+            PlayFabController.Instance.LogoutGoogleAccount();
+            run.Do("wait 1");
+            Assert.Equal(PlayFabController.AuthenticationState.Nothing, PlayFabController.Instance.AuthState);
 
             Assert.Contains("OpenURL https://example.com/games", Printed(run, "click MoreGames"));
             run.Do("click OptionsBack", "wait 1");

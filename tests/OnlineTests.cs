@@ -206,6 +206,32 @@ namespace Tests {
             }
         }
 
+        // A move left unanswered when the match is quit, then in the next match a move whose
+        // opponent leaves before answering: the turn still passes on.
+        [Fact]
+        public void AMoveTheLeavingOpponentNeverAnswersPassesTheTurnInTheNextMatchToo() {
+            GameRun run = new GameRun();
+
+            try {
+                PhotonPlayer rival = StartMatch(run);
+                PlayTests.Pull(run, PlayTests.FRONT_BRICK, 500f, 0f);
+                run.Do("wait 4", "click Pause", "click Quit", "wait 3");
+                PhotonNetwork.RemoveOtherPlayer(rival);
+
+                rival = StartMatch(run, "click Online", "click Play");
+                PlayTests.Pull(run, PlayTests.FRONT_BRICK, 500f, 0f);
+                run.Do("wait 4");
+                Assert.True(NetworkManager.Instance.IsMasterPlayer);
+                PhotonNetwork.RemoveOtherPlayer(rival);
+                run.Do("wait 1");
+                Assert.False(NetworkManager.Instance.IsMasterPlayer);
+                Assert.Contains("turn of Rival", run.Screen());
+            }
+            finally {
+                Leave();
+            }
+        }
+
         [Fact]
         public void ConcurrentUserLimitEndsOnlinePlayInItsPopup() {
             GameRun run = new GameRun();

@@ -11,7 +11,7 @@ namespace Tests {
     public class PlayTests {
         // The front brick of layer 15 (its bricks lie across the view): seen whole from the start
         // view, pulled out sideways, and pushed into the tower it knocks the back brick out.
-        private const int FRONT_BRICK = 47;
+        internal const int FRONT_BRICK = 47;
         // An outer brick of layer 14, lying towards the view: a tap on its near end pushes it along.
         private const int SIDE_BRICK = 44;
 
@@ -74,6 +74,20 @@ namespace Tests {
             run.Do("wait 20");
             Assert.Contains("play: turn of Player, PullOut, 54 bricks in 19 layers", run.Screen());
             Assert.Equal(2, GameManager.Instance.Tower.UpperLayer.BrickCount);
+        }
+
+        // Sent to straighten a full layer (the scene's debug pick), the computer pushes one outer
+        // brick, pulls the other and completes its turn.
+        [Fact]
+        public void TheComputerSentToStraightenAFullLayerStillCompletesItsTurn() {
+            GameRun run = StartGame("PVC");
+            AIEnemyController.Instance.m_debugActiveStabilizedBrick = GameManager.Instance.Tower.Bricks[31];
+            Pull(run, FRONT_BRICK, 500f, 0f);
+            run.Do("wait 4");
+            Assert.Contains("turn of Computer", run.Screen());
+
+            run.Do("wait 20");
+            Assert.Contains("play: turn of Player, PullOut, 54 bricks in 19 layers", run.Screen());
         }
 
         [Fact]
@@ -249,7 +263,7 @@ namespace Tests {
         /// <summary>
         /// Taps the brick, waits for the camera to focus on it, then drags it by the screen offset.
         /// </summary>
-        private static void Pull(GameRun run, int index, float dx, float dy) {
+        internal static void Pull(GameRun run, int index, float dx, float dy) {
             run.Do(Tap(Point(run, index)), "wait 3");
             Vector2 point = Point(run, index);
             run.Do(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 2", point.x, point.y, point.x + dx, point.y + dy));

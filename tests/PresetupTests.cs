@@ -105,7 +105,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void PlayOrderStartsAtTheSelectedPlayerAndWrapsAround() {
+        public void PlayOrderStartsAtTheSelectedPlayerWrapsAroundAndAReleasedDragSnapsToTheNearest() {
             GameRun run = new GameRun();
             run.Do("wait 2", "click PassNPlay", "wait 1", "click AddPlayer", "wait 1", "click AddPlayer", "wait 1",
                    "click AddPlayer", "wait 1");
@@ -119,6 +119,12 @@ namespace Tests {
                     .Select(i => i == 0 ? "Player" : "Player " + (i + 1)).ToArray();
                 Assert.Equal(expected, order);
             }
+
+            // Released nearer the second item than the third, the list snaps to the second.
+            list.m_scrollRect.content.anchoredPosition = new Vector2(-1.45f * (carousel.m_itemWidth + carousel.m_itemMargin), 0f);
+            carousel.OnEndDrag(null);
+            run.Do("wait 1");
+            Assert.Same(carousel.Items[1], carousel.SelectedItem);
         }
 
         [Fact]

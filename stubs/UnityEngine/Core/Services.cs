@@ -130,6 +130,10 @@ namespace UnityEngine {
             return D.strings.TryGetValue(key, out v) ? v : defaultValue;
         }
 
+        public static void Save() {
+            Write();
+        }
+
         public static bool HasKey(string key) {
             return D.ints.ContainsKey(key) || D.strings.ContainsKey(key);
         }
