@@ -224,11 +224,11 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                         CurrActionState = ActionState.Put;
                         m_putupStartPosition = m_actionBrick.Transform.position;
 
-                        var towerLayerIndex = GameManager.Instance.Tower.UpperLayer.BrickCount;
+                        var upperLayerBrickCount = GameManager.Instance.Tower.UpperLayer.BrickCount;
                         var positions = GameManager.Instance.Tower.CalculateUpperBrickPositions;
                         // A top layer reporting three bricks is treated as full, so the brick goes
                         // to a random slot of the positions the tower computes for a new layer.
-                        if (towerLayerIndex == 3) {
+                        if (upperLayerBrickCount == 3) {
                             m_putupEndPositionIndex = UnityEngine.Random.Range(0, positions.Length);
                             m_putupEndPosition = positions[m_putupEndPositionIndex];
                             m_putupDragState = PutupDragState.DragToPutMiddle;
@@ -246,7 +246,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                                 // With two bricks on top, the side is chosen from the brick
                                 // reaching further from the put-up origin: if brick 0 reaches less
                                 // far, the direction is +1 and the end slot is 2.
-                                if (towerLayerIndex == 2) {
+                                if (upperLayerBrickCount == 2) {
                                     var upperDist1 = GetFarDistanceBrickToCenter(upperBricks[0],
                                         putUpOrigin, GameManager.Instance.Tower.TowerForward);
                                     var upperDist2 = GetFarDistanceBrickToCenter(upperBricks[1],
@@ -271,8 +271,8 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                             // brick.
                             m_putupMiddlePosition = m_putupEndPosition + Vector3.up * 0.6f;
                             if (m_putupEndPositionIndex != 1) {
-                                var dist = positions[m_putupEndPositionIndex] - positions[1];
-                                m_putupMiddlePosition += dist * 0.5f;
+                                var slotOffset = positions[m_putupEndPositionIndex] - positions[1];
+                                m_putupMiddlePosition += slotOffset * 0.5f;
                             }
                         }
 
@@ -291,42 +291,42 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                     var positionsUp = GameManager.Instance.Tower.CalculateUpperBrickPositions;
                     m_putupEndPosition = positionsUp[m_putupEndPositionIndex];
                     Vector3 target = Vector3.zero;
-                    var actionBrickDir = Vector3.zero;
-                    var dist2 = 0f;
+                    var targetPoint = Vector3.zero;
+                    var targetDist = 0f;
                     var divFract = 0.8f;
 
                     if (m_putupDragState == PutupDragState.DragToPutMiddle
                         || m_putupDragState == PutupDragState.DragToPushEdge) {
-                        actionBrickDir = m_putupMiddlePosition;
-                        dist2 = Vector3.Distance(m_actionBrick.Transform.position, actionBrickDir);
+                        targetPoint = m_putupMiddlePosition;
+                        targetDist = Vector3.Distance(m_actionBrick.Transform.position, targetPoint);
                         // 0.3 units counts as close enough to an approach point; the end slot uses
                         // a tighter 0.1 below.
-                        if (dist2 <= 0.3f) {
+                        if (targetDist <= 0.3f) {
                             m_putupDragState = m_putupDragState == PutupDragState.DragToPushEdge
                                 ? PutupDragState.DragToPushDownEdge
                                 : PutupDragState.DragToPutEnd;
                             m_dragToPushEndTime = 0;
                         }
                     } else if (m_putupDragState == PutupDragState.DragToPushDownEdge) {
-                        actionBrickDir = m_putupMiddlePosition
+                        targetPoint = m_putupMiddlePosition
                          - Vector3.up * GameManager.Instance.Tower.BrickHeight * 2;
-                        dist2 = Vector3.Distance(m_actionBrick.Transform.position, actionBrickDir);
+                        targetDist = Vector3.Distance(m_actionBrick.Transform.position, targetPoint);
 
-                        if (dist2 <= 0.3f) {
+                        if (targetDist <= 0.3f) {
                             m_putupDragState = PutupDragState.DragToPushEnd;
                             m_dragToPushEndTime = 0;
                         }
                     } else {
                         m_dragToPushEndTime += Time.deltaTime;
                         divFract = 1.2f;
-                        actionBrickDir = m_putupEndPosition;
-                        dist2 = Vector3.Distance(m_actionBrick.Transform.position, actionBrickDir);
+                        targetPoint = m_putupEndPosition;
+                        targetDist = Vector3.Distance(m_actionBrick.Transform.position, targetPoint);
 
                         // If the end slot is not reached within 2.2 seconds, the brick is lifted
                         // 0.6 units, moved one unit away from the slot with a small random
                         // sideways offset, and the approach starts again.
                         if (m_dragToPushEndTime > 2.2f) {
-                            Vector3 newDir = (m_actionBrick.Transform.position - actionBrickDir).normalized;
+                            Vector3 newDir = (m_actionBrick.Transform.position - targetPoint).normalized;
                             m_putupMiddlePosition = m_actionBrick.Transform.position + newDir;
                             m_putupMiddlePosition += Vector3.up * 0.6f;
                             // Random.Range on ints excludes the upper bound, so this multiplier is
@@ -334,7 +334,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                             m_putupMiddlePosition += m_actionBrick.Transform.right * 0.15f * UnityEngine.Random.Range(-1, 1);
                             m_putupDragState = PutupDragState.DragToPutMiddle;
                             m_dragToPushEndTime = 0;
-                        } else if (dist2 <= 0.1f) {
+                        } else if (targetDist <= 0.1f) {
                             m_putupDragState = PutupDragState.DragToFinish;
                             m_putupFinishTime = 0;
                         }
@@ -345,11 +345,11 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                     // approach. The clamp keeps a pull going near the point and caps the speed far
                     // from it.
                     m_putupFraction = Mathf.Clamp01(m_putupFraction + Time.deltaTime * 2);
-                    var dir2 = (actionBrickDir - m_actionBrick.Transform.position).normalized;
+                    var targetDir = (targetPoint - m_actionBrick.Transform.position).normalized;
                     var target2 = Vector3.Lerp(m_putupStartPosition,
                         m_putupEndPosition, m_putupFraction);
                     target2 = m_actionBrick.Transform.position +
-                              dir2 * Mathf.Clamp(dist2, 0.35f, 1f) * divFract;
+                              targetDir * Mathf.Clamp(targetDist, 0.35f, 1f) * divFract;
 
                     // The target eases in at about five times the frame time per frame, which
                     // smooths sudden jumps when the state changes.
@@ -461,7 +461,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
 
         var layers = GameManager.Instance.Tower.Layers;
         var bricks = new List<JengaBrick>();
-        var layers2 = new List<JengaTower.TowerBrickLayer>();
+        var layersToStabilize = new List<JengaTower.TowerBrickLayer>();
 
         // The last layer has no layer after it to compare with, so it is skipped. Each layer is
         // checked against the next one in the list.
@@ -469,13 +469,13 @@ public class AIEnemyController : Singleton<AIEnemyController> {
             yield return new WaitForFixedUpdate(); // сделано для растягивания расчета на послед. кадры
             JengaTower.TowerBrickLayer layer = layers[layerIndex];
             if(!layer.IsUnactiveDragging) {
-                JengaTower.TowerBrickLayer lowerLayer = layers[layerIndex + 1];
+                JengaTower.TowerBrickLayer aboveLayer = layers[layerIndex + 1];
                 
-                var isAddOk = AddAvailableDraggingBricks(ref bricks, layer, lowerLayer);
+                var isAddOk = AddAvailableDraggingBricks(ref bricks, layer, aboveLayer);
                 // A layer with two or three bricks but no pullable brick is a candidate for
                 // pushing its bricks back into line.
                 if (!isAddOk && layer.BrickCount > 1) {
-                    layers2.Add(layer);
+                    layersToStabilize.Add(layer);
                 }
             }
         }
@@ -487,11 +487,11 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                 brickDrag = m_debugActiveBrick;
             }
             InitializeActiveBrick(brickDrag);
-        } else if (layers2.Count > 0 || m_debugActiveStabilizedBrick != null) {
+        } else if (layersToStabilize.Count > 0 || m_debugActiveStabilizedBrick != null) {
             if (m_debugActiveStabilizedBrick != null) {
                 m_actionLayer = m_debugActiveStabilizedBrick.Layer;
             } else {
-                m_actionLayer = layers2[UnityEngine.Random.Range(0, layers2.Count)];
+                m_actionLayer = layersToStabilize[UnityEngine.Random.Range(0, layersToStabilize.Count)];
             }
 
             var lbricks = m_actionLayer.ContainedBricks;
@@ -526,9 +526,9 @@ public class AIEnemyController : Singleton<AIEnemyController> {
     /// </summary>
     bool AddAvailableDraggingBricks(ref List<JengaBrick> bricks, JengaTower.TowerBrickLayer currLayer, JengaTower.TowerBrickLayer comparativeLayer) {
         var isOk = false;
-        var currLayerBricks = currLayer.BrickCount;
-        if (currLayerBricks > 1) {
-            var isPullOutAll = currLayerBricks == 3;
+        var currLayerBrickCount = currLayer.BrickCount;
+        if (currLayerBrickCount > 1) {
+            var isPullOutAll = currLayerBrickCount == 3;
             var pos = comparativeLayer.AveragePosition;
 
             JengaBrick brick1 = null, brick2 = null;
@@ -537,7 +537,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
             }
 
             if (!isPullOutAll) {
-                if (currLayerBricks == 3) {
+                if (currLayerBrickCount == 3) {
                     brick1 = currLayer.m_bricks[0];
                     brick2 = currLayer.m_bricks[2];
                 } else {
@@ -562,7 +562,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                 var distDiff = Mathf.Abs(dist2 - dist1);
                 // With three bricks and loose bounds, brick1 and brick2 are still measured, but
                 // nothing is added because the count check fails.
-                if (distDiff > 1 && currLayerBricks == 2) {
+                if (distDiff > 1 && currLayerBrickCount == 2) {
                     // брик слоя дальше - это тот что можно тянуть(не пересекается)
                     var brickDrag = dist1 > dist2 ? brick1 : brick2;
                     isOk = true;
@@ -834,20 +834,17 @@ public class AIEnemyController : Singleton<AIEnemyController> {
     /// </summary>
     float GetAngleBetweenForwardDirPoint(JengaBrick brick, Vector3 point) {
         var dir = (brick.Transform.position - point).normalized;
-        var angle = Vector3.SignedAngle(brick.Transform.forward, dir, Vector3.up);
-        return angle;
+        return Vector3.SignedAngle(brick.Transform.forward, dir, Vector3.up);
     }
 
     bool IsStabilizedDirectionToPush(JengaBrick brick, Vector3 point) {
         var angle = GetAngleBetweenForwardDirPoint(brick, point);
-        bool isOk = IsStabilizedDirectionToPush(angle);
-        return isOk;
+        return IsStabilizedDirectionToPush(angle);
     }
 
     bool IsStabilizedDirectionToPush(float angle) {
-        var isOk = ((angle > 80 && angle < 110)
+        return ((angle > 80 && angle < 110)
                 || (angle < -80 && angle > -110));
-        return isOk;
     }
 
     /// <summary>
@@ -910,7 +907,6 @@ public class AIEnemyController : Singleton<AIEnemyController> {
         var centerPoint = Vector3.ProjectOnPlane(center, direction);
         var dist1 = Vector3.Distance(centerPoint, forwPoint);
         var dist2 = Vector3.Distance(centerPoint, backPoint);
-        var outreach = dist1 > dist2 ? dist1 : dist2;
-        return outreach;
+        return dist1 > dist2 ? dist1 : dist2;
     }
 }

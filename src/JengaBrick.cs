@@ -278,13 +278,12 @@ public class JengaBrick : GameObjectBase
     /// </summary>
     public void UpdateForceRotation(Vector3 targetUp, Vector3 targetForward, float alignmentSpeed = 0.03f, float alignmentDamping = 0.4f)
     {
-        var v = targetUp;
-        var alignedDirection = Vector3.ProjectOnPlane(this.transform.forward, v);
-        var biasedTargetUp = Quaternion.LookRotation(alignedDirection, v);
-        var q = Quaternion.Inverse(this.transform.rotation) * biasedTargetUp;
+        var alignedDirection = Vector3.ProjectOnPlane(this.transform.forward, targetUp);
+        var targetRotation = Quaternion.LookRotation(alignedDirection, targetUp);
+        var q = Quaternion.Inverse(this.transform.rotation) * targetRotation;
 
-        var relativeQ = GetRelativeAngles(q.eulerAngles);
-        var targetDir = this.transform.TransformDirection(relativeQ);
+        var relativeAngles = GetRelativeAngles(q.eulerAngles);
+        var targetDir = this.transform.TransformDirection(relativeAngles);
 
         var rigidbody = this.GetComponent<Rigidbody>();
 
@@ -362,13 +361,11 @@ public class JengaBrick : GameObjectBase
 
     public Vector3 GetForwardPosition(float deltaPosition = 1.0f)
     {
-        var position = this.Transform.position + this.Transform.forward * (this.Collider.bounds.size.x * 0.5f * deltaPosition);
-        return position;
+        return this.Transform.position + this.Transform.forward * (this.Collider.bounds.size.x * 0.5f * deltaPosition);
     }
     public Vector3 GetBackwardPosition(float deltaPosition = 1.0f)
     {
-        var position = this.Transform.position + this.Transform.forward * -1.0f * (this.Collider.bounds.size.x * 0.5f * deltaPosition);
-        return position;
+        return this.Transform.position + this.Transform.forward * -1.0f * (this.Collider.bounds.size.x * 0.5f * deltaPosition);
     }
 
     public void SetupSourcePositionInLayer()

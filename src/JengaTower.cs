@@ -85,22 +85,21 @@ public class JengaTower : MonoBehaviour
         {
             get
             {
-                var wasOffsetPosition = 0;
+                var offsetBrickCount = 0;
                 foreach (var brick in m_bricks)
                 {
                     if (brick != null)
                     {
                         if (Mathf.Abs(brick.Transform.position.y - m_position.y) > 0.04f)
                         {
-                            ++wasOffsetPosition;
+                            ++offsetBrickCount;
                         }
                     }
                 }
 
                 // Compares with BrickCount, so one brick still at the stored height makes the
                 // whole layer count as not offset.
-                bool result = wasOffsetPosition == this.BrickCount;
-                return result;
+                return offsetBrickCount == this.BrickCount;
             }
         }
 
@@ -108,8 +107,7 @@ public class JengaTower : MonoBehaviour
         {
             get
             {
-                Vector3 position = Utils.GetAveragePositionByColliders(this.ContainedBricks);
-                return position;
+                return Utils.GetAveragePositionByColliders(this.ContainedBricks);
             }
         }
 
@@ -138,8 +136,7 @@ public class JengaTower : MonoBehaviour
         {
             get
             {
-                Bounds bounds = Velralix.Common.Utils.GetBoundsByCollider(this.ContainedBricks);
-                return bounds;
+                return Velralix.Common.Utils.GetBoundsByCollider(this.ContainedBricks);
             }
         }
 
@@ -257,8 +254,7 @@ public class JengaTower : MonoBehaviour
     {
         get
         {
-            var layer = m_layers[m_layers.Count - 1];
-            return layer;
+            return m_layers[m_layers.Count - 1];
         }
     }
 
@@ -328,8 +324,7 @@ public class JengaTower : MonoBehaviour
         {
             // Index 1 is taken as the reference brick of the top group; the extra 90 degrees turns
             // a placed brick across the layer below.
-            var rotation = m_unactiveRaycastingBricks[1].Transform.rotation * Quaternion.AngleAxis(90.0f, Vector3.up);
-            return rotation;
+            return m_unactiveRaycastingBricks[1].Transform.rotation * Quaternion.AngleAxis(90.0f, Vector3.up);
         }
     }
 
@@ -337,8 +332,7 @@ public class JengaTower : MonoBehaviour
     {
         get
         {
-            var rotation = m_unactiveRaycastingBricks[1].Transform.rotation * Quaternion.AngleAxis(-90.0f, Vector3.up);
-            return rotation;
+            return m_unactiveRaycastingBricks[1].Transform.rotation * Quaternion.AngleAxis(-90.0f, Vector3.up);
         }
     }
 
@@ -383,8 +377,7 @@ public class JengaTower : MonoBehaviour
             min.y = max.y = 0;
 
             var distance = Vector3.Distance(min, max);
-            bool result = distance > 6.0f;
-            return result;
+            return distance > 6.0f;
         }
     }
 
@@ -398,7 +391,7 @@ public class JengaTower : MonoBehaviour
         {
             var positions = new Vector3[3];
             var average = Vector3.zero;
-            var tha = m_unactiveRaycastingBricks[1].Transform.forward;
+            var towerRight = m_unactiveRaycastingBricks[1].Transform.forward;
 
             var layer = this.UpperLayer;
             if (layer.BrickCount != 3)
@@ -414,9 +407,9 @@ public class JengaTower : MonoBehaviour
 
             // Bricks lie side by side along the reference brick's forward, one brick width apart;
             // with width 1 the slots sit at -1, 0 and +1 from the average.
-            positions[0] = average - (tha * m_brickWidth);
+            positions[0] = average - (towerRight * m_brickWidth);
             positions[1] = average;
-            positions[2] = average + (tha * m_brickWidth);
+            positions[2] = average + (towerRight * m_brickWidth);
             return positions;
         }
     }
@@ -863,13 +856,13 @@ public class JengaTower : MonoBehaviour
             layerBricks = m_layers[i].m_bricks;
             for (int j = 0; j < itemCount; j++)
             {
-                int brick = -1;
+                int brickId = -1;
                 if (layerBricks[j] != null)
                 {
-                    brick = layerBricks[j].Index;
+                    brickId = layerBricks[j].Index;
                 }
 
-                birckIds[curr] = brick;
+                birckIds[curr] = brickId;
                 curr++;
             }
         }
@@ -960,8 +953,7 @@ public class JengaTower : MonoBehaviour
     public bool IsFirstLayer(JengaTower.TowerBrickLayer layer)
     {
         var indexLayer = m_layers.IndexOf(layer);
-        bool result = indexLayer == 0;
-        return result;
+        return indexLayer == 0;
     }
 
     /// <summary>
@@ -984,8 +976,7 @@ public class JengaTower : MonoBehaviour
             curr += 1;
         }
 
-        bool result = count == curr;
-        return result;
+        return count == curr;
     }
 
     public void CalculateCurrPositionLayers(JengaTower.TowerBrickLayer startLayer)

@@ -27,7 +27,7 @@ public class PutUpPositionBrickTweener : MonoBehaviour
     /// Counts finished tweens in DoFiniteMove; cleanup happens after both the move and the rotation
     /// have finished.
     /// </summary>
-    private uint m_completeIndex;
+    private uint m_completedTweenCount;
 
     public void StartTween(Vector3 firstPosition, Vector3 finitePosition, Vector3 rotation, TweenMode mode = TweenMode.Full)
     {
@@ -44,7 +44,7 @@ public class PutUpPositionBrickTweener : MonoBehaviour
 
         float rotationSpeed = 800.0f;
 
-        m_completeIndex = 0;
+        m_completedTweenCount = 0;
 
         switch (mode)
         {
@@ -86,8 +86,8 @@ public class PutUpPositionBrickTweener : MonoBehaviour
         brick.Transform.DORotate(rotation, rotationSpeed, RotateMode.Fast).SetEase(Ease.OutSine).SetSpeedBased()
                             .OnComplete(() =>
                             {
-                                this.m_completeIndex += 1;
-                                if (m_completeIndex >= 2)
+                                this.m_completedTweenCount += 1;
+                                if (m_completedTweenCount >= 2)
                                 {
                                     this.ResetBrickBody(brick);
                                     Destroy(this);
@@ -97,8 +97,8 @@ public class PutUpPositionBrickTweener : MonoBehaviour
         brick.Transform.DOMove(m_finitePosition, 15.0f, false).SetEase(Ease.Linear).SetSpeedBased()
             .OnComplete(() =>
             {
-                this.m_completeIndex += 1;
-                if (m_completeIndex >= 2)
+                this.m_completedTweenCount += 1;
+                if (m_completedTweenCount >= 2)
                 {
                     this.ResetBrickBody(brick);
                     Destroy(this);
