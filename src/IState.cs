@@ -56,8 +56,7 @@ public class IState : MonoBehaviour {
     /// </summary>
     public bool IsUInterfaceHandle {
         get {
-            bool value = (StateMachine.Instance.CurrState.m_uiElementName == m_uiElementName) ? true : enabled;
-            return value;
+            return (StateMachine.Instance.CurrState.m_uiElementName == m_uiElementName) ? true : enabled;
         }
     }
 

@@ -44,7 +44,7 @@ public class LocalGamePrepareState : IState
         // reloading the skin.
         if (previousState.m_stateName == "Restart")
         {
-            StartPlayerState();
+            StartPlayState();
         }
         else
         {
@@ -65,10 +65,10 @@ public class LocalGamePrepareState : IState
 
     private void OnLocationLoaded(string locationName)
     {
-        StartPlayerState();
+        StartPlayState();
     }
 
-    private void StartPlayerState()
+    private void StartPlayState()
     {
         // The tower is built only after the location has loaded, since it depends on the loaded
         // bricks.

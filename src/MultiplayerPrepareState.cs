@@ -55,26 +55,26 @@ public class MultiplayerPrepareState : IState
         }
         set
         {
-            string k = string.Empty;
+            string localizationKey = string.Empty;
 
             switch (value)
             {
                 case ConnectionState.Connection:
-                    k = "Connection"; break;
+                    localizationKey = "Connection"; break;
                 case ConnectionState.FindingGame:
-                    k = "FindingGame"; break;
+                    localizationKey = "FindingGame"; break;
                 case ConnectionState.CreatingRoom:
-                    k = "CreatingRoom"; break;
+                    localizationKey = "CreatingRoom"; break;
                 case ConnectionState.WaitingStartGame:
-                    k = "WaitingStartGame"; break;
+                    localizationKey = "WaitingStartGame"; break;
                 case ConnectionState.FailedConnectionToServer:
                 case ConnectionState.FailedConnectionToRoom:
                     m_buttonCancel.Interactable = false;
-                    k = "FailedConnection"; break;
+                    localizationKey = "FailedConnection"; break;
                 default: break;
             }
 
-            m_stateText.text = LeanLocalization.GetTranslationText(k);
+            m_stateText.text = LeanLocalization.GetTranslationText(localizationKey);
             m_connectionState = value;
         }
     }
@@ -153,8 +153,7 @@ public class MultiplayerPrepareState : IState
 
     private void NextState()
     {
-        ChangeStateOptionsContainer options = GetComponent<ChangeStateOptionsContainer>();
-        ChangeState(options);
+        ChangeState(GetComponent<ChangeStateOptionsContainer>());
     }
 
     /// <summary>

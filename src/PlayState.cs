@@ -247,8 +247,8 @@ public class PlayState : IState
 			{
 				if (Singleton<GameManager>.Instance.RemotePutUpBrickIndexAfterRejoin != - 1)
 				{
-					JengaBrick tempBrick = Singleton<GameManager> .Instance.Tower.Bricks[Singleton<GameManager>.Instance.RemotePutUpBrickIndexAfterRejoin];
-					Singleton<GameManager>.Instance.EnablePutUpState(tempBrick);
+					JengaBrick putUpBrick = Singleton<GameManager> .Instance.Tower.Bricks[Singleton<GameManager>.Instance.RemotePutUpBrickIndexAfterRejoin];
+					Singleton<GameManager>.Instance.EnablePutUpState(putUpBrick);
 				}
 			}
 		}
@@ -364,9 +364,8 @@ public class PlayState : IState
 
     private void ShowUIPlayerNotification(string playerName, string messageLocalizeKey)
     {
-        var titleString = playerName;
         var msgString = LeanLocalization.GetTranslationText(messageLocalizeKey);
-		Singleton<UIController>.Instance.ShowNotification("UIPlayerNotification", titleString, msgString);
+		Singleton<UIController>.Instance.ShowNotification("UIPlayerNotification", playerName, msgString);
     }
 
     public void Pause()
@@ -433,12 +432,12 @@ public class PlayState : IState
     {
         m_readyToTransferControlPlayerCount = 0;
 
-        int[] indexes;
+        int[] prefabNumbers;
         Vector3[] positions;
         Quaternion[] orientations;
         var playerIds = NetworkManager.Instance.GetPlayerIds();
-        Singleton<GameManager>.Instance.Tower.GetBricksData(out indexes, out positions, out orientations);
-        object[] content = new object[] { indexes, positions, orientations };
+        Singleton<GameManager>.Instance.Tower.GetBricksData(out prefabNumbers, out positions, out orientations);
+        object[] content = new object[] { prefabNumbers, positions, orientations };
 
         if (m_waitingResponseOpponent == null)
         {
@@ -828,7 +827,7 @@ public class PlayState : IState
 				}
 
 				object[] data = content as object[];
-				int[] indexes = data[0] as int[];
+				int[] prefabNumbers = data[0] as int[];
 				Vector3[] positions = data[1] as Vector3[];
 				Quaternion[] orientations = data[2] as Quaternion[];
 				Singleton<GameManager>.Instance.Tower.SetBricksOrientationFromData(positions, orientations);
@@ -853,9 +852,9 @@ public class PlayState : IState
 
 			case NetworkEventType.PlayerConceded:
 			case NetworkEventType.PlayerLeft:
-				var nextPlayer = PhotonNetwork.playerList.FirstOrDefault(p => p.ID == playerId);
+				var senderPlayer = PhotonNetwork.playerList.FirstOrDefault(p => p.ID == playerId);
 				var locKey = eventcode == NetworkEventType.PlayerConceded ? "pmPlayerConceded" : "pmPlayerLeft";
-				ShowUIPlayerNotification(nextPlayer.NickName, locKey);
+				ShowUIPlayerNotification(senderPlayer.NickName, locKey);
 				StartCoroutine(PlayEndWithDelay(2.0f, true, false));
 				break;
 
@@ -867,8 +866,8 @@ public class PlayState : IState
                  
                     if (!NetworkManager.Instance.IsMasterPlayer)  
                     {
-                        var localPlayer = Singleton<PlayerManager>.Instance.FindPlayerByNetworkId(playerId);
-                        NetworkManager.Instance.TransferControl(localPlayer);
+                        var rejoinedPlayer = Singleton<PlayerManager>.Instance.FindPlayerByNetworkId(playerId);
+                        NetworkManager.Instance.TransferControl(rejoinedPlayer);
                     }
                 }
                 break;

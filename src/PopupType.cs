@@ -11,7 +11,6 @@ public enum PopupType {
     OpponentNotRespond = 6,
     DisconnectInGame = 7,
     UpdateServerDataFailure = 8,
-    // PresetupGameState sets this id by number on the popup it builds itself.
     ConfirmReturnToGame = 9,
     PurchaseFailedByNotConnect = 10,
     LoginWithServiceFailed = 11,

@@ -137,7 +137,7 @@ public class PresetupGameState : IState
     public void ShowUIConfirmationRetrunToGamePopup() {
         UIPopup popup = UIPopupManager.Instance.ShowPopup("TwoButtons",
                                                       OnReturnToGamePupupButtonClick);
-        popup.PopupID = 9;
+        popup.PopupID = (int)PopupType.ConfirmReturnToGame;
         popup.Message = LeanLocalization.GetTranslationText("pmConfirmReturnToGame");
         popup.MessageText.fontSize = 52;
         // The back key then closes this popup in StateMachine.Update and never reaches
