@@ -440,7 +440,7 @@ public class AIEnemyController : Singleton<AIEnemyController> {
                         // Zooming aims for the middle of the band, 9.5 units, so the distance does
                         // not flip back and forth at either edge.
                         var zoomDir = dist > 9.5f ? 1f : -1;
-                        CameraController.Instance.Zoom = Time.deltaTime * 2f * zoomDir;
+                        CameraController.Instance.ZoomVelocity = Time.deltaTime * 2f * zoomDir;
                     }
                     break;
             }

@@ -183,12 +183,12 @@ public class AdsController : Singleton<AdsController>
 
         if (errorCode == PlayFabController.ErrorCode.None)
         {
-            object temp = 0;
-            if (responseData.TryGetValue("balance", out temp))
+            object balance = 0;
+            if (responseData.TryGetValue("balance", out balance))
             {
                 // Sets the money to the server's balance rather than adding to it, so a repeated
                 // response does not credit twice.
-                Singleton<PlayerData>.Instance.MoneyCout = Convert.ToInt32(temp);
+                Singleton<PlayerData>.Instance.MoneyCout = Convert.ToInt32(balance);
             }
             else
             {

@@ -92,7 +92,7 @@ public class CameraController : Singleton<CameraController>, IPunObservable
 
     public float RotateVelocity { get { return m_rotateVelocity; } set { m_rotateVelocity = value; } }
     public float MoveOnYVelocity { get { return m_moveOnYVelocity; } set { m_moveOnYVelocity = value; } }
-    public float Zoom { get { return m_zoomVelocity; } set { m_zoomVelocity = value; } }
+    public float ZoomVelocity { get { return m_zoomVelocity; } set { m_zoomVelocity = value; } }
 
     public Vector3 CenterPosition
     {
@@ -118,8 +118,7 @@ public class CameraController : Singleton<CameraController>, IPunObservable
     {
         get
         {
-            var forward = m_cameraPivot.forward;
-            return forward;
+            return m_cameraPivot.forward;
         }
     }
 
@@ -462,7 +461,7 @@ public class CameraController : Singleton<CameraController>, IPunObservable
 
         RotateVelocity = 0.0f;
         MoveOnYVelocity = 0.0f;
-        Zoom = 0.0f;
+        ZoomVelocity = 0.0f;
 
         transform.position = GameManager.Instance.Tower.CenterPosition;
 

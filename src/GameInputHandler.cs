@@ -14,11 +14,11 @@ public class GameInputHandler : Singleton<GameInputHandler>
     private TapGestureRecognizer m_tapGesture;
     private PanGestureRecognizer m_panGesture;
     private ScaleGestureRecognizer m_scaleGesture;
-    private PanGestureRecognizer m_twoPanGesture;
+    private PanGestureRecognizer m_secondPanGesture;
 
-    private int m_brickLayerMask;
+    private int m_brickLayer;
     private Vector2 m_panScreenPoint;
-    private int m_raycastPlaneLayerMask;
+    private int m_raycastPlaneLayer;
 
     private Vector3 m_currDragForce;
     private Transform m_forcePivot;
@@ -62,7 +62,7 @@ public class GameInputHandler : Singleton<GameInputHandler>
             {
                 // The layer index is shifted into a mask because NameToLayer returns an index, not
                 // a bitmask. The ray only hits the drag plane, never the bricks.
-                tempHitObject = Utils.PickObject(m_panScreenPoint, CameraController.MainCamera, (1 << m_raycastPlaneLayerMask), out tempRaycastHit, 0, Mathf.Infinity);
+                tempHitObject = Utils.PickObject(m_panScreenPoint, CameraController.MainCamera, (1 << m_raycastPlaneLayer), out tempRaycastHit, 0, Mathf.Infinity);
                 if (tempHitObject != null)
                 {
                     tempHitPoint = tempRaycastHit.point;
@@ -113,8 +113,8 @@ public class GameInputHandler : Singleton<GameInputHandler>
     {
         var tempPivotGao = new GameObject("Force Pivot");
         m_forcePivot = tempPivotGao.transform;
-        m_brickLayerMask = LayerMask.NameToLayer("Brick");
-        m_raycastPlaneLayerMask = LayerMask.NameToLayer("RaycastPlane");
+        m_brickLayer = LayerMask.NameToLayer("Brick");
+        m_raycastPlaneLayer = LayerMask.NameToLayer("RaycastPlane");
 
         m_tapGesture = new TapGestureRecognizer();
         m_tapGesture.ThresholdSeconds = 0.4f;
@@ -133,20 +133,20 @@ public class GameInputHandler : Singleton<GameInputHandler>
         // second finger lands.
         m_scaleGesture.AllowSimultaneousExecution(m_panGesture);
 
-        m_twoPanGesture = new PanGestureRecognizer();
-        m_twoPanGesture.MaximumNumberOfTouchesToTrack = 1;
-        m_twoPanGesture.ThresholdUnits = 0.1f;
-        m_twoPanGesture.StateUpdated += new GestureRecognizerStateUpdatedDelegate(SecondPanGestureUpdated);
+        m_secondPanGesture = new PanGestureRecognizer();
+        m_secondPanGesture.MaximumNumberOfTouchesToTrack = 1;
+        m_secondPanGesture.ThresholdUnits = 0.1f;
+        m_secondPanGesture.StateUpdated += new GestureRecognizerStateUpdatedDelegate(SecondPanGestureUpdated);
         // The second pan only starts once the main pan has failed, and its handler also checks
         // that the main pan is idle, so the two never drive the same drag together.
-        m_twoPanGesture.AddRequiredGestureRecognizerToFail(m_panGesture);
-        m_twoPanGesture.AllowSimultaneousExecution(m_scaleGesture);
+        m_secondPanGesture.AddRequiredGestureRecognizerToFail(m_panGesture);
+        m_secondPanGesture.AllowSimultaneousExecution(m_scaleGesture);
 
 
         FingersScript.Instance.AddGesture(m_scaleGesture);
         FingersScript.Instance.AddGesture(m_tapGesture);
         FingersScript.Instance.AddGesture(m_panGesture);
-        FingersScript.Instance.AddGesture(m_twoPanGesture);
+        FingersScript.Instance.AddGesture(m_secondPanGesture);
     }
 
     #region GESTURE HANDLER
@@ -162,7 +162,7 @@ public class GameInputHandler : Singleton<GameInputHandler>
             {
                 RaycastHit tempHit;
                 GameObject tempSelectedGao = Utils.PickObject(new Vector2(gesture.FocusX, gesture.FocusY), CameraController.MainCamera, m_hitBrickLayerMask, out tempHit, 0, Mathf.Infinity);
-                if (tempSelectedGao && tempSelectedGao.layer == m_brickLayerMask)
+                if (tempSelectedGao && tempSelectedGao.layer == m_brickLayer)
                 {
                     // A tap on the already selected brick nudges it; a tap on another brick
                     // selects that one instead.
@@ -243,9 +243,9 @@ public class GameInputHandler : Singleton<GameInputHandler>
                 float tempPreviousDistance = Vector3.Distance(tempPreviousPosition, tempPreviousEndPosition);
                 float tempDistance = Vector3.Distance(tempStartPosition, tempEndPosition);
 
-                // Zoom gets the frame-to-frame change in finger spread in world units, positive
+                // ZoomVelocity gets the frame-to-frame change in finger spread in world units, positive
                 // when spreading, not a total scale.
-                m_cameraController.Zoom = tempDistance - tempPreviousDistance;
+                m_cameraController.ZoomVelocity = tempDistance - tempPreviousDistance;
 
                 m_scalePreviousPosition.x = gesture.FocusX;
                 m_scalePreviousPosition.y = gesture.FocusY;
@@ -310,7 +310,7 @@ public class GameInputHandler : Singleton<GameInputHandler>
                         // The pick returns every hit under the finger, so the loop searches for
                         // the selected brick's own collider; other bricks in front of it are
                         // ignored.
-                        tempIsPicked = tempHits[i].collider.gameObject.layer == m_brickLayerMask && tempHits[i].collider == SelectedBrick.Collider;
+                        tempIsPicked = tempHits[i].collider.gameObject.layer == m_brickLayer && tempHits[i].collider == SelectedBrick.Collider;
 
                         if (tempIsPicked)
                         {
@@ -378,8 +378,7 @@ public class GameInputHandler : Singleton<GameInputHandler>
     {
         // A fixed depth of 10 in front of the static camera is used, so screen deltas turn into
         // world deltas with a steady scale whatever the main camera does.
-        Vector3 tempWorldPos = m_staticCamera.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, 10));
-        return tempWorldPos;
+        return m_staticCamera.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, 10));
     }
 
     /// <summary>

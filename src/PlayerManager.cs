@@ -42,8 +42,6 @@ public class PlayerManager : Singleton<PlayerManager>
     {
         JengaPlayer player = new JengaPlayer(name, networkId, isComputer);
 
-        int playerIndex = -1;
-        
         m_players.Add(player);
 
         // Only the starting player moves the current index; if no player is flagged, index 0 is
@@ -54,9 +52,7 @@ public class PlayerManager : Singleton<PlayerManager>
             m_currPlayer = player;
         }
 
-        playerIndex = m_players.Count - 1;
-
-        return playerIndex;
+        return m_players.Count - 1;
     }
 
     public void AddExistsPlayer(JengaPlayer player)
@@ -123,9 +119,7 @@ public class PlayerManager : Singleton<PlayerManager>
     public void StartPlayerTurn(string playerName)
     {
         JengaPlayer player = FindPlayer(playerName);
-        int playerIndex = m_players.IndexOf(player);
-
-        m_currPlayerIndex = playerIndex;
+        m_currPlayerIndex = m_players.IndexOf(player);
         m_currPlayer = player;
     }
 
@@ -149,8 +143,6 @@ public class PlayerManager : Singleton<PlayerManager>
 
     public JengaPlayer FindPlayerByNetworkId(int id)
     {
-        JengaPlayer player = m_players.Find((p) => p.m_networkId == id);
-        
-        return player;
+        return m_players.Find((p) => p.m_networkId == id);
     }
 }

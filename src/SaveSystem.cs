@@ -75,19 +75,12 @@ public class SaveSystem : Velralix.Common.Singleton<SaveSystem>
 	/// <summary> Get save data string. </summary>
 	public string LoadDataString()
 	{
-		string dataString = string.Empty;
-		string saveDataString = string.Empty;
-
-		saveDataString = PlayerPrefs.GetString(SAVE_NAME, string.Empty);
-        dataString = Velralix.Common.CryptString.Decode(saveDataString, m_dataSecureKey);
-
-		return dataString;
+		return Velralix.Common.CryptString.Decode(PlayerPrefs.GetString(SAVE_NAME, string.Empty), m_dataSecureKey);
 	}
 	/// <summary> Set save data string. </summary>
 	public void SaveDataString(string str)
 	{
-		string encStr = Velralix.Common.CryptString.Encode(str, m_dataSecureKey);
-		PlayerPrefs.SetString(SAVE_NAME, encStr);
+		PlayerPrefs.SetString(SAVE_NAME, Velralix.Common.CryptString.Encode(str, m_dataSecureKey));
 	}
 
 	private void OnApplicationPause(bool pauseState)
@@ -106,8 +99,7 @@ public class SaveSystem : Velralix.Common.Singleton<SaveSystem>
 
 		PlayerPrefs.SetString(SAVE_TIME_KEY, DateTime.Now.ToString());
 
-		string dataStr = JsonData.ToString();
-		SaveDataString(dataStr);
+		SaveDataString(JsonData.ToString());
 		PlayerPrefs.Save();
 	}
 

@@ -24,8 +24,8 @@ namespace Velralix.Common
                 m_initialised = true;
                 // Only pools present when the manager first wakes are registered; two with the
                 // same m_poolName make Add throw.
-                var childPool = FindObjectsOfType(typeof(Pool)) as Pool[];
-                foreach (var item in childPool)
+                var pools = FindObjectsOfType(typeof(Pool)) as Pool[];
+                foreach (var item in pools)
                 {
                     // A pool with an empty m_poolName is keyed by the empty string; PoolName's
                     // fallback to the object name is not used here.

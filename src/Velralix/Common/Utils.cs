@@ -692,8 +692,7 @@ namespace Velralix.Common
                     Debug.LogWarning("Not found prefabs!");
                     return null;
                 }
-                GameObject go = null;
-                go = InstantiateObject(m_prefabs);
+                GameObject go = InstantiateObject(m_prefabs);
 
                 pooledObject = GetPooledObject(go);
 
