@@ -42,12 +42,12 @@ public class UIGemView : MonoBehaviour
         {
             // Each frame eases from the last shown value, not the original start, so the count
             // slows as it nears the target; rounding to int ends the loop once the two are equal.
-            var temp = Interpolation.EaseOutSine(m_previousGemCount, m_currGemCount, m_time);
+            var easedCount = Interpolation.EaseOutSine(m_previousGemCount, m_currGemCount, m_time);
             m_time = Mathf.Clamp01(m_time + Time.deltaTime);
 
-            var intTemp = System.Convert.ToInt32(temp);
-            m_previousGemCount = intTemp;
-            m_gemCountText.text = intTemp.ToString();
+            var shownCount = System.Convert.ToInt32(easedCount);
+            m_previousGemCount = shownCount;
+            m_gemCountText.text = shownCount.ToString();
         }
     }
 

@@ -77,12 +77,11 @@ public class UIMultiplayerGameOverView : MonoBehaviour
                         // start on an inactive object.
                         if (gameObject.activeInHierarchy)
                         {
-                            float currTime = Time.unscaledTime;
-                            float deltaTime = currTime - m_endGameEventSendTime;
-                            float funcsDelay = 0.7f;
+                            float deltaTime = Time.unscaledTime - m_endGameEventSendTime;
+                            float rewardsDelay = 0.7f;
                             // Rewards appear about 0.7 s after sending. Example: a reply after 0.3
                             // s waits 0.4 s more; one after 1 s waits 0.
-                            float delay = Mathf.Clamp(funcsDelay - deltaTime, 0, funcsDelay);
+                            float delay = Mathf.Clamp(rewardsDelay - deltaTime, 0, rewardsDelay);
 
                             if (isShowExp)
                             {

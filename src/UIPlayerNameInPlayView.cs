@@ -50,8 +50,7 @@ public class UIPlayerNameInPlayView : MonoBehaviour
     {
         get 
         {
-            var res = IsMultiplayerGame ? m_posWhenMultiplayerMode : m_posWhenLocalGameMode;
-            return res;
+            return IsMultiplayerGame ? m_posWhenMultiplayerMode : m_posWhenLocalGameMode;
         }
     }
 
@@ -85,8 +84,7 @@ public class UIPlayerNameInPlayView : MonoBehaviour
     {
         get
         {
-            var res = BackgroundPosition;
-            return res;
+            return BackgroundPosition;
         }
     }
 

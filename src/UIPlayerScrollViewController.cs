@@ -121,8 +121,7 @@ public class UIPlayerScrollViewController : MonoBehaviour
 			}
 		}
 
-		string value = dataValue.ToString();
-		PlayerPrefs.SetString(SaveDataKey, value);
+		PlayerPrefs.SetString(SaveDataKey, dataValue.ToString());
 	}
 
 	private string GeneratePlayerName()
@@ -130,9 +129,7 @@ public class UIPlayerScrollViewController : MonoBehaviour
 		string playerText = LeanLocalization.GetTranslationText("Player");
 		// The number is the count before adding plus one, e.g. 2 items gives "Player 3"; it can
 		// repeat an existing name after a removal.
-		string newPlayerName = playerText + " " + (m_scrollCarousel.Items.Length + 1).ToString();
-
-		return newPlayerName;
+		return playerText + " " + (m_scrollCarousel.Items.Length + 1).ToString();
 	}
 
 	private void OnAddPlayerClick()
@@ -142,8 +139,7 @@ public class UIPlayerScrollViewController : MonoBehaviour
 		{
 			return;
 		}
-		string value = GeneratePlayerName();
-		AddItem(value, false, false, true, true);
+		AddItem(GeneratePlayerName(), false, false, true, true);
 		SavePlayerNames();
 		UpdateStateButtons();
 	}

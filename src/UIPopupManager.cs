@@ -64,50 +64,50 @@ public class UIPopupManager : Singleton<UIPopupManager>
     {
         // Every type uses the one-button popup except ConfirmReturnToGame.
         string popupName = "OneButton";
-        string messageText = string.Empty;
+        string localizationKey = string.Empty;
 
         switch (popupType)
         {
             case PopupType.Custom:
                 // For Custom, messageKey is still a localization key, not display text.
-                messageText = messageKey;
+                localizationKey = messageKey;
                 break;
             case PopupType.Disconnect:
-                messageText = "pmDisconnect";
+                localizationKey = "pmDisconnect";
                 break;
             case PopupType.FailedConnection:
-                messageText = "pmFailedConnection";
+                localizationKey = "pmFailedConnection";
                 break;
             case PopupType.FailedRejoin:
-                messageText = "pmFailedRejoin";
+                localizationKey = "pmFailedRejoin";
                 break;
             case PopupType.FailedConnectionToRoom:
-                messageText = "pmFailedConnectionToRoom";
+                localizationKey = "pmFailedConnectionToRoom";
                 break;
             case PopupType.OpponentNotRespond:
-                messageText = "pmNotRespond";
+                localizationKey = "pmNotRespond";
                 break;
             case PopupType.ConfirmReturnToGame:
                 popupName = "TwoButtons";
-                messageText = "pmConfirmReturnToGame";
+                localizationKey = "pmConfirmReturnToGame";
                 break;
             case PopupType.DisconnectInGame:
-                messageText = "pmDisconnectInGame";
+                localizationKey = "pmDisconnectInGame";
                 break;
             case PopupType.UpdateServerDataFailure:
-                messageText = "pmUpdateServerDataFailure";
+                localizationKey = "pmUpdateServerDataFailure";
                 break;
             case PopupType.PurchaseFailedByNotConnect:
-                messageText = "pmPurchaseFailedByNotConnect";
+                localizationKey = "pmPurchaseFailedByNotConnect";
                 break;
             case PopupType.LoginWithServiceFailed:
-                messageText = "pmLoginWithServiceFailed";
+                localizationKey = "pmLoginWithServiceFailed";
                 break;
             case PopupType.UnlinkServiceFailed:
-                messageText = "pmUnlinkServiceFailed";
+                localizationKey = "pmUnlinkServiceFailed";
                 break;
             case PopupType.PurchaseByRMFailed:
-                messageText = "pmPurchaseByRMFailed";
+                localizationKey = "pmPurchaseByRMFailed";
                 break;
             default:
                 break;
@@ -123,7 +123,7 @@ public class UIPopupManager : Singleton<UIPopupManager>
         popup.PopupID = (int)popupType;
 
         popup.m_isAutoHandlingEscapePress = true;
-        popup.Message = LeanLocalization.GetTranslationText(messageText);
+        popup.Message = LeanLocalization.GetTranslationText(localizationKey);
         popup.MessageText.fontSize = fontSize;
 
         if (OnPopupHidden != null)

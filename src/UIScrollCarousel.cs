@@ -247,8 +247,7 @@ public class UIScrollCarousel : MonoBehaviour,
 		// Snap moving is active
 		if (m_isSnapMoving)
 		{
-			bool finish = UpdateSnapMovingItems();
-			if (finish)
+			if (UpdateSnapMovingItems())
 			{
                 SelectItem(m_targetItem);
 				m_isSnapMoving = false;
@@ -293,13 +292,13 @@ public class UIScrollCarousel : MonoBehaviour,
 		for (int i = 0; i < m_items.Length; i++)
 		{
 			Vector3 itemPos = m_scrollRect.viewport.InverseTransformPoint(m_items[i].position);
-			float width = m_items[i].rect.width * 0.5f;
-			float offset = 0 - (itemPos.x - width);
+			float halfWidth = m_items[i].rect.width * 0.5f;
+			float offset = 0 - (itemPos.x - halfWidth);
 			float offsetAbs = Mathf.Abs(offset);
 
 			// Scale drops 0.1 per half width of distance from centre and is clamped to 0.7..1,
 			// e.g. one half width away gives 0.9.
-			float scale = Mathf.Clamp(1.0f - offsetAbs / width * 0.1f, 0.7f, 1.0f);
+			float scale = Mathf.Clamp(1.0f - offsetAbs / halfWidth * 0.1f, 0.7f, 1.0f);
 			Vector3 itemScale = new Vector3(scale, scale, scale);
 			// The inner visual is scaled, not the item, so the layout spacing is unchanged.
 			m_items[i].GetChild(0).GetChild(0).localScale = itemScale;
@@ -350,11 +349,11 @@ public class UIScrollCarousel : MonoBehaviour,
 			return result;
 		}
 
-		Vector2 sizeDelta = m_scrollRect.transform.InverseTransformPoint(m_targetItem.position);
+		Vector2 targetLocalPos = m_scrollRect.transform.InverseTransformPoint(m_targetItem.position);
 		Vector2 velocity = Vector2.zero;
 
 		// Move
-		float offset = 0 - (sizeDelta.x);
+		float offset = 0 - (targetLocalPos.x);
 		float offsetDirect = (offset < 0) ? -1.0f: 1.0f;
 		// Factor goes from 0 at a half item width away to about 1 at centre and feeds the easing
 		// speed.
@@ -402,8 +401,8 @@ public class UIScrollCarousel : MonoBehaviour,
 
 	public void SelectItem(RectTransform item)
 	{
-		bool foundedItem = ScrollItemHandler.IsCanSelectItem(item);
-        if (foundedItem)
+		bool canSelect = ScrollItemHandler.IsCanSelectItem(item);
+        if (canSelect)
         {
             m_selectedItem = item;
 			m_selectedItemIndex = GetItemIndex(m_selectedItem);
@@ -414,8 +413,8 @@ public class UIScrollCarousel : MonoBehaviour,
 	public void SelectItemByIndex(int index)
 	{
 		RectTransform item = m_items[index];
-		bool foundedItem = ScrollItemHandler.IsCanSelectItem(item);
-        if (foundedItem)
+		bool canSelect = ScrollItemHandler.IsCanSelectItem(item);
+        if (canSelect)
         {
             m_selectedItem = item;
 			m_selectedItemIndex = index;
@@ -471,9 +470,9 @@ public class UIScrollCarousel : MonoBehaviour,
 	{
 		if (m_selectedItem != null)
 		{		
-			// Holds the removed item's index, not a count; the next item at that index, or the
-			// previous one if it was last, becomes selected.
-			int totalItems = GetItemIndex(m_selectedItem);		
+			// The next item at the removed item's index, or the previous one if it was last,
+			// becomes selected.
+			int removedIndex = GetItemIndex(m_selectedItem);		
 
 			// Remove item and stop moving to it
 			m_isSnapMoving = false;
@@ -485,13 +484,13 @@ public class UIScrollCarousel : MonoBehaviour,
 			PushItemPool(m_selectedItem.gameObject);
 			InitializeItems();
 
-			if (totalItems>= m_items.Length)
+			if (removedIndex>= m_items.Length)
 			{
-				totalItems--;
+				removedIndex--;
 			}
 
 			// Recalculate content; with no item left nothing is selected
-			RectTransform item = totalItems >= 0 ? m_items[totalItems] : null;
+			RectTransform item = removedIndex >= 0 ? m_items[removedIndex] : null;
             StartCoroutine(RecalculateContent(item != null, item));
 		}
 	}

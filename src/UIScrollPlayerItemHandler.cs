@@ -32,8 +32,7 @@ public class UIScrollPlayerItemHandler : UIScrollItemHandler
 
         // The saved index (default 0) decides which item reports itself as selected during
         // initialization.
-        var res = m_selectedItemIndex == index;
-        return res;
+        return m_selectedItemIndex == index;
     }
 
     public override void HandleItemClick(RectTransform item)
