@@ -10,8 +10,7 @@ using Xunit;
 namespace Tests {
     /// <summary>
     /// The menu part: start and sign-in, the main menu and its quit popup, rating, options, saved
-    /// data and ads (jobs 1, 2, 3, 15, 17, 18), then the rules they rest on and the library parts
-    /// (job 19).
+    /// data and ads, then the rules they rest on and the library parts.
     /// </summary>
     public class MenuTests {
         private static GameRun Start(string dataDir = null, string firstCommand = "wait 2") {
@@ -41,7 +40,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job1_StartSignsInAndOpensMainMenu() {
+        public void StartSignsInAndOpensMainMenu() {
             List<PlayFabController.AuthenticationState> states = new List<PlayFabController.AuthenticationState>();
             PlayFabController.OnAutenticationStateChanged += states.Add;
             GameRun run = Start(null, "wait 0.1");
@@ -58,7 +57,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job2_MenuModesBackKeyAndQuitPopup() {
+        public void MenuModesBackKeyAndQuitPopup() {
             GameRun run = Start();
             run.Do("click PVC");
             Assert.Equal("PresetupGame", StateName());
@@ -87,7 +86,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job3_RateOpensLinkAndStaysHidden() {
+        public void RateOpensLinkAndStaysHidden() {
             GameRun run = Start();
             Assert.Contains("OpenURL https://example.com/rate", Printed(run, "click Rate"));
             Assert.DoesNotContain("(Rate)", run.Screen());
@@ -98,7 +97,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job15_OptionsTogglesGoogleAndMoreGames() {
+        public void OptionsTogglesGoogleAndMoreGames() {
             GameRun run = Start();
             run.Do("click Options", "wait 1", "click Sound");
             Assert.True(AudioController.Instance.IsSFXMuted);
@@ -125,7 +124,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job17_SavedDataReadBackOnNextStart() {
+        public void SavedDataReadBackOnNextStart() {
             GameRun run = Start();
             Assert.False(PlayerData.Instance.WasShownBrief);
             PlayerData.Instance.WasShownBrief = true;
@@ -138,7 +137,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job18_AdsAtStartAndAroundGames() {
+        public void AdsAtStartAndAroundGames() {
             AdMediationSystem.Requests.Clear();
             GameRun run = Start();
             Assert.Equal(new[] { "Initialize", "Fetch Banner", "Fetch Interstitial", "Hide Banner", "Fetch Incentivized" },

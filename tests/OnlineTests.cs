@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Tests {
     /// <summary>
-    /// Online matchmaking (job 13) and the online match (job 14) on the Photon stand-in: one client
-    /// a process, the opponent's device stood in for by PhotonNetwork.AddOtherPlayer and the events
-    /// it would send. Photon's state outlives a run, so every test leaves the room at its end.
+    /// Online matchmaking and the online match on the Photon stand-in: one client a process, the
+    /// opponent's device stood in for by PhotonNetwork.AddOtherPlayer and the events it would
+    /// send. Photon's state outlives a run, so every test leaves the room at its end.
     /// </summary>
     public class OnlineTests {
         private const string POPUP_OK = "ButtonOk";

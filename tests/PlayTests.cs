@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests {
     /// <summary>
-    /// The local game (jobs 7 to 12) driven through the start's commands, then the turn rules that
-    /// the jobs rest on, checked on a started game.
+    /// The local game driven through the start's commands, then the turn rules that the game rests
+    /// on, checked on a started game.
     /// </summary>
     public class PlayTests {
         // The front brick of layer 15 (its bricks lie across the view): seen whole from the start

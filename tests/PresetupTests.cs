@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Tests {
     /// <summary>
-    /// The presetup screen: players (job 4), skins (job 5), the gem store (job 6) and the player
-    /// profile (job 16), then the rules they rest on: the play order from the selected player,
-    /// the player limits, buying a skin, the level rule and paying with gems.
+    /// The presetup screen: players, skins, the gem store and the player profile, then the rules
+    /// they rest on: the play order from the selected player, the player limits, buying a skin,
+    /// the level rule and paying with gems.
     /// </summary>
     public class PresetupTests {
         private static int Count(string text, string part) {
@@ -21,7 +21,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job4_PlayerListsLimitsNamesAndTheSelectedPlayerFirst() {
+        public void PlayerListsLimitsNamesAndTheSelectedPlayerFirst() {
             GameRun run = new GameRun();
             run.Do("wait 2", "click PVC", "wait 1", "type PlayerName Ann");
             string pvc = run.Screen();
@@ -45,7 +45,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job5_LockedSkinShakesWithTooFewGemsAndARefusedPurchaseLocksItAgain() {
+        public void LockedSkinShakesWithTooFewGemsAndARefusedPurchaseLocksItAgain() {
             GameRun run = new GameRun();
             run.Do("wait 2", "click PVC", "wait 1", "click block_marble", "wait 1");
             Animator shake = Find<Animator>("Gems");
@@ -66,7 +66,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job6_GemPackEndsInPurchaseFailedAndTheVideoStaysDisabled() {
+        public void GemPackEndsInPurchaseFailedAndTheVideoStaysDisabled() {
             GameRun run = new GameRun();
             run.Do("wait 2", "click Online", "wait 1");
             AdMediationSystem.Requests.Clear();
@@ -84,7 +84,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void Job16_ProfileShowsTheLevelKeepsATypedNameAndRevertsAnEmptiedOne() {
+        public void ProfileShowsTheLevelKeepsATypedNameAndRevertsAnEmptiedOne() {
             GameRun run = new GameRun();
             try {
                 run.Do("wait 2");
