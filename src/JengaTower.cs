@@ -391,7 +391,6 @@ public class JengaTower : MonoBehaviour
         {
             var positions = new Vector3[3];
             var average = Vector3.zero;
-            var towerRight = m_unactiveRaycastingBricks[1].Transform.forward;
 
             var layer = this.UpperLayer;
             if (layer.BrickCount != 3)
@@ -407,9 +406,9 @@ public class JengaTower : MonoBehaviour
 
             // Bricks lie side by side along the reference brick's forward, one brick width apart;
             // with width 1 the slots sit at -1, 0 and +1 from the average.
-            positions[0] = average - (towerRight * m_brickWidth);
+            positions[0] = average - (TowerRight * m_brickWidth);
             positions[1] = average;
-            positions[2] = average + (towerRight * m_brickWidth);
+            positions[2] = average + (TowerRight * m_brickWidth);
             return positions;
         }
     }
